@@ -1,0 +1,7 @@
+namespace Valvofen.Client.Base.Exceptions.ExcelImport
+{
+    public class MacroAddressNotSetException : ValvofenException
+    {
+        public MacroAddressNotSetException() { }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Valvofen.Client.MassUploadDownloadDocuments.Enums
+{
+    public enum FilePlacementModes
+    {
+        Standard,
+        ToLinkedFolder,
+        ToProjectFolder
+    }
+}

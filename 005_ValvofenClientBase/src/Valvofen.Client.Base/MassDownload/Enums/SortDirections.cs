@@ -1,0 +1,9 @@
+namespace Valvofen.Client.MassUploadDownloadDocuments.Enums
+{
+    public enum SortDirections
+    {
+        None,
+        Ascending,
+        Descending
+    }
+}

@@ -1,0 +1,7 @@
+namespace Valvofen.Client.TRM
+{
+    public static class Constants
+    {
+        public static string MacroFileName { get; } = "$$FileName";
+    }
+}

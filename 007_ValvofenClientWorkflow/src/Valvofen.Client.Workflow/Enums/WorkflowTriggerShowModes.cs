@@ -1,0 +1,9 @@
+namespace Valvofen.Client.Workflow.Enums
+{
+    public enum WorkflowTriggerShowModes
+    {
+        Show,
+        Create,
+        Edit
+    }
+}

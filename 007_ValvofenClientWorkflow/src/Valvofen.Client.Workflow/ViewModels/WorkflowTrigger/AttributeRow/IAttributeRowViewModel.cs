@@ -1,0 +1,10 @@
+using Valvofen.Client.Workflow.Enums;
+
+namespace Valvofen.Client.Workflow.ViewModels.WorkflowTrigger.AttributeRow
+{
+    public interface IAttributeRowViewModel
+    {
+        string Header { get; }
+        WorkflowTriggerShowModes ShowMode { get; }
+    }
+}

@@ -1,0 +1,34 @@
+namespace Valvofen.Client.Workflow.Models.InitiatedWorkflow
+{
+    /// <summary>
+    /// Класс данных для промежуточного сохранения изменений
+    /// </summary>
+    public class InitiatedWorkflowСhangesModel
+    {
+        /// <summary>
+        /// Наименование обзорного листа
+        /// </summary>
+        public string WorkflowTitle { get; set; }
+
+        /// <summary>
+        /// Наименование задачи
+        /// </summary>
+        public string TaskTitle { get; set; }
+
+        /// <summary>
+        /// Описание задачи
+        /// </summary>
+        public string TaskDescription { get; set; }
+
+        /// <summary>
+        /// Конструктор класса <see cref="InitiatedWorkflowСhangesModel"/>
+        /// </summary>
+        /// <param name="workflowModel">Данные об экземпляре обзорного листа</param>
+        public InitiatedWorkflowСhangesModel(InitiatedWorkflowModel workflowModel)
+        {
+            WorkflowTitle = workflowModel.WorkflowTitle;
+            TaskTitle = workflowModel.TaskTitle;
+            TaskDescription = workflowModel.TaskDescription;
+        }
+    }
+}
