@@ -13,7 +13,7 @@ namespace Valvofen.Client.Conf.DORTEZA
 
         #region ISettingsFeature
 
-        public string Key => "Valvofen-Client-Conf-NORRORIO-VELVIVEX-D028D69A2155";
+        public string Key => Base.ModuleConf.ModuleConfChecker.MODULE_SETTINGS_KEY;
 
         public string Title => Resources.Module_Settings_Title;
 

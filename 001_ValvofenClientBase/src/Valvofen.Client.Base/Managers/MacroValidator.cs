@@ -125,7 +125,7 @@ namespace Valvofen.Client.Base.Managers
                         index = partsCount;
                     }
                 }
-                else if (currentPartType.Equals(Relation))
+                else if (currentPartType.Equals(PartTypes.Relation))
                 {
                     var nextPart = index + 1 < partsCount ? sequenceOfParts[index + 1] : null;
                     if (nextPart is null || !nextPart.Type.Equals(PartTypes.Standard))

@@ -35,9 +35,9 @@ namespace Valvofen.Client.Base.ModuleConf
         {
             public ModuleConfigurationObserver(IPersonalSettings personalSettings)
             {
+                Conf = ModuleConf.GetDefault();
                 personalSettings.SubscribeSetting(MODULE_SETTINGS_KEY)
                                 .Subscribe(this);
-                Conf = ModuleConf.GetDefault();
             }
 
             public void OnNext(KeyValuePair<string, string> value)

@@ -43,7 +43,7 @@ namespace Valvofen.Client.Base.Views
 			catch (OperationCanceledException) { }
 			catch (Exception ex)
 			{
-				var errMsg = ex is ValvofenException ? ex.Message : string.Format(Resources.Exception_Default, ex.Message);
+				var errMsg = ex is ValvofenException ? ex.Message : string.Format(Properties.Resources.Exception_Default, ex.Message);
 				Logger.Error(ex);
 				MessageBox.Show(this, errMsg, Title, MessageBoxButton.OK, MessageBoxImage.Error);
 			}
