@@ -116,4 +116,35 @@ namespace Ascon.Pilot.SDK
         IEnumerable<ITaskTemplateItem> Children { get; }
         IEnumerable<Guid> Attachments { get; }
     }
+
+    /// <summary>
+    /// Разбор значения шаблона маршрута (атрибут Task_template_value_...) в элементы шаблона
+    /// </summary>
+    public interface ITaskTemplateParser
+    {
+        ITaskTemplateItem Parse(string value);
+    }
+
+    /// <summary>
+    /// Изменение объекта: прежняя версия (null у нового объекта) и новая
+    /// </summary>
+    public class DataObjectChange
+    {
+        public DataObjectChange(IDataObject old, IDataObject @new)
+        {
+            Old = old;
+            New = @new;
+        }
+
+        public IDataObject Old { get; }
+        public IDataObject New { get; }
+    }
+
+    /// <summary>
+    /// Обработчик изменений объектов: клиент вызывает его после сохранения изменений
+    /// </summary>
+    public interface IObjectChangeHandler
+    {
+        void OnChanged(IEnumerable<DataObjectChange> changes);
+    }
 }

@@ -37,6 +37,11 @@ namespace PilotHost
         public DialogService DialogService { get; } = new DialogService();
         public StorageCommandController StorageCommandController { get; } = new StorageCommandController();
         public AttributeFormatParser AttributeFormatParser { get; } = new AttributeFormatParser();
+        public TaskTemplateParser TaskTemplateParser { get; } = new TaskTemplateParser();
+
+        /// <summary>Вызывать обработчик изменений объектов после каждого Apply(), как клиент</summary>
+        public void Subscribe(IObjectChangeHandler handler) =>
+            Modifier.Applied += changes => handler.OnChanged(changes.Select(c => new DataObjectChange(c.Value, c.Key)).ToList());
 
         /// <summary>Контейнер MEF с экспортами типов и службами хоста</summary>
         public CompositionContainer Compose(IEnumerable<Type> types)
@@ -53,6 +58,7 @@ namespace PilotHost
             container.ComposeExportedValue<IPilotDialogService>(DialogService);
             container.ComposeExportedValue<IPilotStorageCommandController>(StorageCommandController);
             container.ComposeExportedValue<IAttributeFormatParser>(AttributeFormatParser);
+            container.ComposeExportedValue<ITaskTemplateParser>(TaskTemplateParser);
             try
             {
                 WpfServices.Compose(container);
@@ -60,6 +66,8 @@ namespace PilotHost
             catch (Exception ex) when (ex is TypeLoadException || ex is TypeInitializationException)
             {
                 Console.WriteLine($"ITabServiceProvider: not loaded here (WPF): {ex.GetBaseException().Message}");
+                // без WPF модули, которые принимают ITabServiceProvider, получают null (вкладки здесь не открываются)
+                container.ComposeExportedValue<ITabServiceProvider>(null);
             }
             return container;
         }

@@ -56,6 +56,12 @@ namespace PilotHost
                 Console.WriteLine($"ISettingsFeature: not loaded here (WPF): {ex.GetBaseException().Message}");
             }
 
+            foreach (var handler in Exports<IObjectChangeHandler>(container))
+            {
+                host.Subscribe(handler);
+                Console.WriteLine($"change handler {handler.GetType().FullName}: called after each Apply()");
+            }
+
             var menus = Exports<IMenu<ObjectsViewContext>>(container);
             var toolbars = Exports<IToolbar<ObjectsViewContext>>(container);
             foreach (var selection in sample)

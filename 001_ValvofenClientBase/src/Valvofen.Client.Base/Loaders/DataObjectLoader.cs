@@ -84,8 +84,8 @@ namespace Valvofen.Client.Base.Loaders
             
             if (_subscriptionIds.Count == 0)
             {
-                _result.TrySetResult(_dataObjects);
                 _subscription?.Dispose();
+                _result.TrySetResult(_dataObjects);
             }
         }
 
@@ -96,8 +96,8 @@ namespace Valvofen.Client.Base.Loaders
 
         public void OnCompleted()
         {
-            _result.TrySetResult(_dataObjects);
             _subscription?.Dispose();
+            _result.TrySetResult(_dataObjects);
         }
     }
 }

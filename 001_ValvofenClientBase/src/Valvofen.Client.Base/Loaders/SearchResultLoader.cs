@@ -33,8 +33,8 @@ namespace Valvofen.Client.Base.Loaders
                 return;
             }
 
-            _result.TrySetResult(value.Result.ToList());
             _subscription?.Dispose();
+            _result.TrySetResult(value.Result.ToList());
         }
 
         public void OnError(Exception error)

@@ -10,7 +10,7 @@ namespace Valvofen.Client.Workflow.ValueConverters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value is WorkflowTriggerShowModes showMode) 
-                return showMode != WorkflowTriggerShowModes.Display;
+                return showMode != WorkflowTriggerShowModes.Show;
             return false;
         }
 

@@ -14,6 +14,8 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows;
 using static Ascon.Pilot.SDK.ObjectFields;
+using IDataObject = Ascon.Pilot.SDK.IDataObject;
+using ObjectState = Ascon.Pilot.SDK.ObjectState;
 
 namespace Valvofen.Client.Workflow.Services
 {

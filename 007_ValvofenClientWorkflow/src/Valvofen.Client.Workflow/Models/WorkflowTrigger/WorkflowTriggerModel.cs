@@ -151,7 +151,7 @@ namespace Valvofen.Client.Workflow.Models.WorkflowTrigger
                                 attributes.Add(new AttributeDateTimeRowModel(attribute));
                                 break;
                             }
-                        case AttributeType.Reference:
+                        case AttributeType.ElementBook:
                             {
                                 attributes.Add(new AttributeReferenceBookRowModel(Service, attribute));
                                 break;

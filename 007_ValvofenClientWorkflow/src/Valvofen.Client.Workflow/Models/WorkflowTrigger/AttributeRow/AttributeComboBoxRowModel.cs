@@ -31,7 +31,7 @@ namespace Valvofen.Client.Workflow.Models.WorkflowTrigger.AttributeRow
             Values = new ObservableCollection<string>(attrXml.Items);
             Values.Insert(0, NONE);
             IsEditable = attrXml.IsEditable;
-            Value = Values[attrXml.DefaultItemIndex];
+            Value = Values[attrXml.DefaultItemIndex + 1];
         }
 
         public string GetValueToSaveInJson()

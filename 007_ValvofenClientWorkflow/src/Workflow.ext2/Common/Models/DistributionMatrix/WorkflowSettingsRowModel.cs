@@ -172,7 +172,7 @@ namespace Valvofen.Client.Workflow.Models.DistributionMatrix
                                     .ToLongDateString();
                                 break;
 
-                            case AttributeType.OrgUnit:
+                            case AttributeType.ElementBook:
                                 var guid = Guid.Parse(confValue);
                                 var organisationUnit = (await loader.Load(guid)).FirstOrDefault();
                                 confValue = organisationUnit?.DisplayName;
