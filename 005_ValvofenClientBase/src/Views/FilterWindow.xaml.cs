@@ -9,6 +9,7 @@ using Valvofen.Client.Base.Extensions;
 using Valvofen.Client.MassUploadDownloadDocuments.Services;
 using Valvofen.Client.MassUploadDownloadDocuments.ViewModels;
 using Resources = Valvofen.Client.MassUploadDownloadDocuments.Properties.Resources;
+using IDataObject = Ascon.Pilot.SDK.IDataObject;
 
 namespace Valvofen.Client.MassUploadDownloadDocuments.Views
 {
@@ -34,8 +35,8 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Views
                 return;
             }
 
-            if (MessageBox.Show(Resources.MassDocumentDownload_ClosingConfirmation,
-                    Resources.ToolbarItem_MassDocumentDownload,
+            if (MessageBox.Show(Properties.Resources.MassDocumentDownload_ClosingConfirmation,
+                    Properties.Resources.ToolbarItem_MassDocumentDownload,
                     MessageBoxButton.YesNo,
                     MessageBoxImage.Warning) == MessageBoxResult.Yes)
             {
@@ -100,7 +101,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Views
             var cell = VisualTreeHelper.HitTest(dg, e.GetPosition(dg))
                                        .VisualHit.GetParentOfType<DataGridCell>();
 
-            if (cell != null && Resources.FilterWindow_Column_AttributeName.Equals(cell.Column.Header))
+            if (cell != null && Properties.Resources.FilterWindow_Column_AttributeName.Equals(cell.Column.Header))
             {
                 var row = cell.GetParentOfType<DataGridRow>();
                 

@@ -22,10 +22,10 @@ namespace Valvofen.Client.Base.Managers
         public bool TryGetValueById(Guid id, out IUserState userState) =>
             _userStates.TryGetValue(id, out userState);
 
-        // возвращает состояние по его имени
+        // возвращает состояние по его имени (или по заголовку)
         public IUserState GetByName(string name)
         {
-            return _userStates.Values.FirstOrDefault(x => x.Name.Equals(name));
+            return _userStates.Values.FirstOrDefault(x => x.Name.Equals(name)) ?? _userStates.Values.FirstOrDefault(x => x.Title.Equals(name));
         }
 
         // возвращает все состояния

@@ -7,7 +7,6 @@ using Valvofen.Client.Base.Managers;
 using Valvofen.Client.Base.Utils;
 using Valvofen.Client.MassUploadDownloadDocuments.Exceptions;
 using Valvofen.Client.MassUploadDownloadDocuments.Enums;
-using Valvofen.Client.MassUploadDownloadDocuments.Loaders;
 using Valvofen.Client.MassUploadDownloadDocuments.Models;
 using Valvofen.Client.MassUploadDownloadDocuments.Properties;
 using System;
@@ -286,7 +285,8 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                         await Task.Delay(500);
                         timeout -= 500;
                         var printServer = new LocalPrintServer();
-                        var printer = printServer.GetPrintQueues().FirstOrDefault(f => f.Name.Equals("Pilot XPS"));
+                        var printerName = "Pilot XPS"; // захват переменной уносит лямбду с PrintQueue из общего класса <>c (Mono без System.Printing)
+                        var printer = printServer.GetPrintQueues().FirstOrDefault(f => f.Name.Equals(printerName));
                         isBusy = printer?.IsBusy;
                     } while (timeout > 0 & isBusy is true);
                 }

@@ -238,7 +238,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
             }
 
             token.ThrowIfCancellationRequested();
-            var sourceFileRelation = documentObject.Relations.FirstOrDefault(f => f.Type == ObjectRelationType.Reference);
+            var sourceFileRelation = documentObject.Relations.FirstOrDefault(f => f.Type == ObjectRelationType.SourceFiles);
             if (sourceDataObjectId.Value.Equals(sourceFileRelation?.TargetId))
             {
                 return filesDo;
@@ -426,13 +426,13 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                 new Relation
                 {
                     Id = guid,
-                    Type = ObjectRelationType.Reference,
+                    Type = ObjectRelationType.SourceFiles,
                     TargetId = documentDo,
                 },
                 new Relation
                 {
                     Id = guid,
-                    Type = ObjectRelationType.Reference,
+                    Type = ObjectRelationType.SourceFiles,
                     TargetId = sourceFileDo,
                 });
         }

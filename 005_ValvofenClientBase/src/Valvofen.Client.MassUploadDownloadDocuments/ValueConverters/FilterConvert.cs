@@ -13,7 +13,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.ValueConverters
 {
     public static class FilterConvert
     {
-        public static IReadOnlyCollection<IAttributeModel> ToAttributeModels(IObjectsRepository objectsRepository, TypeInfo typeInfo)
+        public static IReadOnlyCollection<IAttributeModel> ToAttributeModels(this IObjectsRepository objectsRepository, TypeInfo typeInfo)
         {
             var models = new List<IAttributeModel>();
 

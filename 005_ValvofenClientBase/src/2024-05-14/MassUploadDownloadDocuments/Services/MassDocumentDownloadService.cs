@@ -497,9 +497,9 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                 token.ThrowIfCancellationRequested();
                 if (stringBuilder.Length > 0)
                 {
-                    stringBuilder.AppendLine(";");
+                    stringBuilder.Append(";");
                 }
-                stringBuilder.Append(filePath.Remove(0, directoryName.Length));
+                stringBuilder.Append(filePath.Remove(0, directoryName.Length).TrimStart(Path.DirectorySeparatorChar));
                 token.ThrowIfCancellationRequested();
             }
             var result = stringBuilder.ToString();

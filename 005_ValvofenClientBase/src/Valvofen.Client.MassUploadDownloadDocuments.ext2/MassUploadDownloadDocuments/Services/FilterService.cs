@@ -3,16 +3,12 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Ascon.Pilot.SDK;
-using Valvofen.Client.Base.Attributes;
 using Valvofen.Client.Base.Extensions;
 using Valvofen.Client.Base.Loaders;
 using Valvofen.Client.Base.Models.Xml;
-using Valvofen.Client.MassUploadDownloadDocuments.Helpers;
 using Valvofen.Client.MassUploadDownloadDocuments.Models;
 using Valvofen.Client.MassUploadDownloadDocuments.Models.Attributes;
 using Valvofen.Client.MassUploadDownloadDocuments.Models.Json;
-using Valvofen.Client.MassUploadDownloadDocuments.Models.Values;
-using Valvofen.Client.MassUploadDownloadDocuments.Recources;
 
 
 namespace Valvofen.Client.MassUploadDownloadDocuments.Services {

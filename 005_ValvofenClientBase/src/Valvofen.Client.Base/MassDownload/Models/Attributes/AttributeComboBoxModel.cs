@@ -38,7 +38,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Models.Attributes
             Values.Insert(0, NONE);
             IsEditable = attrXml.IsEditable;
             
-            Value = Values[attrXml.DefaultItemIndex];
+            Value = Values[Math.Min(attrXml.DefaultItemIndex + 1, attrXml.Items.Count)];
         }
 
         public bool BeFiltered(IDataObject dataObject)

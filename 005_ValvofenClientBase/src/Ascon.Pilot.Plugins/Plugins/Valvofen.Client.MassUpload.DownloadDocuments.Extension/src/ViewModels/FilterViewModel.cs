@@ -7,7 +7,6 @@ using Valvofen.Client.Base.ViewModels;
 using Valvofen.Client.MassUploadDownloadDocuments.Enums;
 using Valvofen.Client.MassUploadDownloadDocuments.Models;
 using Valvofen.Client.MassUploadDownloadDocuments.Models.Attributes;
-using Valvofen.Client.MassUploadDownloadDocuments.Serializable.DownloadSettingsFilter;
 using Valvofen.Client.MassUploadDownloadDocuments.Services;
 using Valvofen.Client.MassUploadDownloadDocuments.ValueConverters;
 using Valvofen.Client.MassUploadDownloadDocuments.ViewModels.Attributes;
@@ -20,6 +19,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Windows;
+using IDataObject = Ascon.Pilot.SDK.IDataObject;
 
 namespace Valvofen.Client.MassUploadDownloadDocuments.ViewModels
 {
