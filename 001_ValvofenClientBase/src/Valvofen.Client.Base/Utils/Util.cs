@@ -49,7 +49,7 @@ namespace Valvofen.Client.Base.Utils
         public static string ReplaceFileNameInvalidChars(string fileName)
         {
             // Документ нельзя создать с именем, содержащим запрещенный в файловой системе символ
-            return Path.GetInvalidFileNameChars().Aggregate(fileName, (current, symbol) => current.Replace(symbol, '_'));
+            return string.Join("_", fileName.Split(Path.GetInvalidFileNameChars()));
         }
     }
 }

@@ -14,6 +14,7 @@ using Valvofen.Client.Base.Managers;
 using Valvofen.Client.Base.ModuleConf;
 using Valvofen.Client.Base.Utils;
 using Valvofen.Client.CRS.Exceptions;
+using Valvofen.Client.CRS.Models.Xml;
 using Valvofen.Client.CRS.Properties;
 
 namespace Valvofen.Client.CRS.Services
@@ -72,7 +73,7 @@ namespace Valvofen.Client.CRS.Services
             progress.Report(new ProgressReportArgs { Text = "Чтение xlsx файла" });
             var isValidated = true;
             var importManager = new ExcelImportManager(_repository, searchService: null,
-                attributeFormatParser: null, useMacroSettings: true);
+                attributeFormatParser: null, createUserStateManagerAsNeeded: true);
             var tableStartRow = await GetMacroFromTemplate(importManager, token, progress);
             using (var xlWorkbook = new XLWorkbook(xlsxFilePath))
             {
@@ -116,8 +117,8 @@ namespace Valvofen.Client.CRS.Services
                             attributesValuesByType);
                         var comments = await objectLoader.Load(
                             commentId,
-                            childFilter: t => true,
-                            parentFilter: p =>
+                            filter: t => true,
+                            isProcessed: p =>
                                 (p.State == DataState.Loaded) || (p.State == DataState.NonExistent));
                         var comment = comments.First();
                         token.ThrowIfCancellationRequested();

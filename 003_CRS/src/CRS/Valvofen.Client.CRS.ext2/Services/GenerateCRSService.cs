@@ -60,9 +60,9 @@ namespace Valvofen.Client.CRS.Services {
                 progress.Report(new() {Text = "Чтение макросов"});
                 workbook = new XLWorkbook(stream);
                 var wsheet = workbook.Worksheet(1);
-                var manager = new ExcelExportManager(_objectsRepository, sheetNumber: true);
+                var manager = new ExcelExportManager(_objectsRepository, createUserStateManagerAsNeeded: true);
                 for (int r = 1; r < rowNumber - 1; r++) {
-                    for (int c = 1; c < wsheet.LastColumnUsed().ColumnNumber(); c++) {
+                    for (int c = 1; c <= wsheet.LastColumnUsed().ColumnNumber(); c++) {
                         string value = wsheet.Cell(r, c).GetString();
                         if (MacroManager.IsMacro(value)) manager.AddMacro(value);
                         token.ThrowIfCancellationRequested();
@@ -78,7 +78,7 @@ namespace Valvofen.Client.CRS.Services {
                 token.ThrowIfCancellationRequested();
                 progress.Report(new() {Text = "Заполнение шапки"});
                 for (int r = 1; r < rowNumber - 1; r++) {
-                    for (int c = 1; c < wsheet.LastColumnUsed().ColumnNumber(); c++) {
+                    for (int c = 1; c <= wsheet.LastColumnUsed().ColumnNumber(); c++) {
                         var cell = wsheet.Cell(r, c);
                         var text = cell.GetString();
                         if (MacroManager.IsMacro(text)) {
@@ -101,10 +101,10 @@ namespace Valvofen.Client.CRS.Services {
 
                 token.ThrowIfCancellationRequested();
                 progress.Report(new() {Text = "Получение документов"});
-                var objectIds = _selectedCRS.Relations.Where(w => w.Type == ObjectRelationType.Parent).Select(rs => rs.TargetId).ToHashSet();
+                var objectIds = _selectedCRS.Relations.Where(w => w.Type == ObjectRelationType.Manual).Select(rs => rs.TargetId).ToHashSet();
                 var docLoader = new DataObjectLoader(_objectsRepository);
                 var documentTypeName = ModuleConfChecker.Conf.DocumentTypeName;
-                var docServices = await docLoader.Load(objectIds, predicate: f => documentTypeName.Equals(f.Type.Name));
+                var docServices = await docLoader.Load(objectIds, filter: f => documentTypeName.Equals(f.Type.Name));
 
                 var dataRows = new List<Dictionary<string, object>>();
                 var commentType = _objectsRepository.GetType("doc_issue");
@@ -177,7 +177,7 @@ namespace Valvofen.Client.CRS.Services {
 
                 token.ThrowIfCancellationRequested();
                 progress.Report(new() {Text = "Проверка наличия файла"});
-                var currDocument = (await docLoader.Load(_selectedCRS.Children, predicate: f => {
+                var currDocument = (await docLoader.Load(_selectedCRS.Children, filter: f => {
                     var fileSnapshot = f.ActualFileSnapshot!;
                     var file = fileSnapshot.Files.FirstOrDefault();
                     return "File".Equals(f.Type.Name) && file != null && file.Name.EndsWith(".xlsx");

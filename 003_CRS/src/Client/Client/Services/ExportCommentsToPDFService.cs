@@ -70,7 +70,7 @@ namespace Valvofen.Client.CRS.Services
                 // Получить исходный файл
                 progress.Report(new ProgressReportArgs { Text = "Получение исходного файла" });
                 var sourceFileIds = _selectedDocument.Relations
-                    .Where(rw => rw.Type == ObjectRelationType.Attachment)
+                    .Where(rw => rw.Type == ObjectRelationType.SourceFiles)
                     .Select(rs => rs.TargetId);
 
                 var objectLoader = new DataObjectLoader(_repository);

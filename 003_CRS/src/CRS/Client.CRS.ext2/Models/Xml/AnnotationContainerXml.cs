@@ -13,6 +13,10 @@ namespace Valvofen.Client.CRS.Models.Xml
 
         #region Свойства
 
+        public Guid AnnotationId { get; set; }
+
+        public DateTime Version { get; set; }
+
         public double PositionX { get; set; }
 
         public double PositionY { get; set; }
