@@ -64,7 +64,7 @@ namespace Valvofen.Client.TRM
             if (firstSelectedDataObject != null && selectedDataObjects.Count == 1 &&
                 "valvofen_document_trm".Equals(firstSelectedDataObject.Type.Name))
             {
-                _ = builder.AddSeparatorIfNot();
+                builder.AddSeparatorIfNot();
 
                 if ("Входящий".Equals(firstSelectedDataObject.Attributes["type"]))
                 {
@@ -94,7 +94,7 @@ namespace Valvofen.Client.TRM
             if (firstSelectedDataObject != null && selectedDataObjects.Count == 1 &&
                 "valvofen_document_trm".Equals(firstSelectedDataObject.Type.Name))
             {
-                _ = builder.AddSeparatorIfNot();
+                builder.AddSeparatorIfNot();
 
                 if ("Входящий".Equals(firstSelectedDataObject.Attributes["type"]))
                 {

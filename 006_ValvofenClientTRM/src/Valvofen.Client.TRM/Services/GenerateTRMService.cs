@@ -255,7 +255,7 @@ namespace Valvofen.Client.TRM.Services
                     // Добавляем макросы из шапки
                     for (var row = 1; row < tableStartRow - 1; row++)
                     {
-                        for (var col = 1; col < worksheet.LastColumnUsed().ColumnNumber(); col++)
+                        for (var col = 1; col <= worksheet.LastColumnUsed().ColumnNumber(); col++)
                         {
                             var macroValue = worksheet.Cell(row, col).GetString();
                             if (MacroManager.IsMacro(macroValue)) exportManager.AddMacro(macroValue);
@@ -277,7 +277,7 @@ namespace Valvofen.Client.TRM.Services
                     // Заполнение шапки
                     for (var row = 1; row < tableStartRow - 1; row++)
                     {
-                        for (var col = 1; col < worksheet.LastColumnUsed().ColumnNumber(); col++)
+                        for (var col = 1; col <= worksheet.LastColumnUsed().ColumnNumber(); col++)
                         {
                             var cell = worksheet.Cell(row, col);
                             var cellValue = cell.GetString();

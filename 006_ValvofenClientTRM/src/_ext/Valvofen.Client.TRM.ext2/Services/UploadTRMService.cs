@@ -61,6 +61,7 @@ namespace Valvofen.Client.TRM.Services
                 var trmLinkByDocumentGuid = _selectedTRM.Relations
                     .Where(wr => wr.Type == ObjectRelationType.Link)
                     .ToDictionary(kr => kr.TargetId);
+                var linkedDocumentIds = new HashSet<Guid>();
 
                 Directory.CreateDirectory(_tempFolder);
 
@@ -239,9 +240,9 @@ namespace Valvofen.Client.TRM.Services
                         progress.Report(new ProgressReportArgs { Text = $"Обработка {lastRowUsedNumber}/{rows.Count}" });
 
                         // scenario 1
-                        if (documentByPk.TryGetValue(values[PRIMARY_KEY], out var document))
+                        if (documentByPk.TryGetValue(values[PRIMARY_KEY].Value, out var document))
                         {
-                            if (!trmLinkByDocumentGuid.Remove(document.Id))
+                            if (linkedDocumentIds.Add(document.Id) && !trmLinkByDocumentGuid.Remove(document.Id))
                             {
                                 CreateTRMLink(document.Id, progress);
                             }
@@ -267,12 +268,13 @@ namespace Valvofen.Client.TRM.Services
 
                             token.ThrowIfCancellationRequested();
                             CreateTRMLink(documentId, progress);
+                            linkedDocumentIds.Add(documentId);
 
                             progress.Report(new ProgressReportArgs { Text = "Сохранение изменений" });
                             _modifier.Apply();
 
                             document = (await objectLoader.Load(documentId)).First();
-                            documentByPk.Add(values[PRIMARY_KEY], document);
+                            documentByPk.Add(values[PRIMARY_KEY].Value, document);
                         }
 
                         progress.Report(new ProgressReportArgs { Value = lastRowUsedNumber });
@@ -362,7 +364,7 @@ namespace Valvofen.Client.TRM.Services
                     var lastColumnUseNumber = xlWorksheet.LastColumnUsed().ColumnNumber();
                     for (var i = 1; i < tableStartRow; i++)
                     {
-                        for (var j = 1; j < lastColumnUseNumber; j++)
+                        for (var j = 1; j <= lastColumnUseNumber; j++)
                         {
                             token.ThrowIfCancellationRequested();
                             excelImportManager.AddMacro(xlWorksheet, i, j);

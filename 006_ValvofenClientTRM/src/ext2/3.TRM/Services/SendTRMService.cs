@@ -96,7 +96,7 @@ namespace Valvofen.Client.TRM.Services
             if (!_selectedTRM.Attributes.TryGetValue("code", out var code))
                 code = Guid.NewGuid();
 
-            var emlPath = Path.Combine(_tempFolder, $"{code}.eml".ReplaceFileNameInvalidChars());
+            var emlPath = Path.Combine(_tempFolder, Util.ReplaceFileNameInvalidChars($"{code}.eml"));
 
             //Формирование файла электронной почты.
             progress.Report(new ProgressReportArgs { Text = "Создание файла электронной почты" });
@@ -123,6 +123,7 @@ namespace Valvofen.Client.TRM.Services
 
                 //Формирование текста письма.
                 progress.Report(new ProgressReportArgs { Text = "Формирование текста письма" });
+                if (mimeMessage.Body is TextPart) mimeMessage.Body = new Multipart { mimeMessage.Body };
                 if (mimeMessage.Body is Multipart multipart)
                 {
                     var textParts = new List<TextPart>();
@@ -223,7 +224,7 @@ namespace Valvofen.Client.TRM.Services
             var builder = _searchService.GetObjectQueryBuilder()
                                         .Must(ObjectFields.TypeId.Be(type.Id))
                                         .Must(AttributeFields.String("name").Be(GENERAL_TEMPLATE_NAME));
-            var templateId = (await new SearchResultLoader(_searchService).Search(builder, SearchResultKind.Objects)).FirstOrDefault();
+            var templateId = (await new SearchResultLoader(_searchService).Search(builder, SearchResultKind.Remote)).FirstOrDefault();
             if (templateId.Equals(default(Guid)))
                 throw new EMailTemplateNotFoundException();
             return templateId;
