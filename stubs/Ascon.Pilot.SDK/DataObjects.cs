@@ -6,13 +6,13 @@ using System.Collections.ObjectModel;
 
 namespace Ascon.Pilot.SDK
 {
-    public enum DataState { NoData, Loaded, NonExistent }
+    public enum DataState { Loaded, NonExistent }
 
     public enum ObjectState { Alive, Frozen, InRecycleBin, DeletedPermanently }
 
-    public enum ObjectRelationType { Plain, Link, SourceFiles, Attachment, Parent, Child, Manual, Assignment, Reference, ReferenceSource }
+    public enum ObjectRelationType { Plain, Link, SourceFiles, Attachment, Parent, Child, Manual, Assignment, ReferenceSource }
 
-    public enum AttributeType { Integer, Double, DateTime, String, Decimal, Numerator, UserState, OrgUnit, ElementBook, Array, Reference }
+    public enum AttributeType { Integer, Double, DateTime, String, Decimal, Numerator, UserState, OrgUnit, ElementBook, Array }
 
     public enum UserStateColorNames { None }
 

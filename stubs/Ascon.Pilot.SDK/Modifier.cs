@@ -40,7 +40,6 @@ namespace Ascon.Pilot.SDK
         IObjectBuilder SetAttribute(string name, string value);
         IObjectBuilder SetAttribute(string name, int value);
         IObjectBuilder SetAttribute(string name, long value);
-        IObjectBuilder SetAttribute(string name, double value);
         IObjectBuilder SetAttribute(string name, DateTime value);
         IObjectBuilder SetAttribute(string name, Guid value);
         IObjectBuilder SetAttribute(string name, int[] value);

@@ -54,7 +54,7 @@ namespace Ascon.Pilot.SDK
         void SetValueProvider(ISettingValueProvider settingValueProvider);
     }
 
-    public enum PilotBalloonIcon { None, Info, Warning, Error }
+    public enum PilotBalloonIcon { Info }
 
     public interface IPilotDialogOptions
     {

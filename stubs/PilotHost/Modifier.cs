@@ -148,7 +148,6 @@ namespace PilotHost
         public IObjectBuilder SetAttribute(string name, string value) => SetAttributeAsObject(name, value);
         public IObjectBuilder SetAttribute(string name, int value) => SetAttributeAsObject(name, (long)value);
         public IObjectBuilder SetAttribute(string name, long value) => SetAttributeAsObject(name, value);
-        public IObjectBuilder SetAttribute(string name, double value) => SetAttributeAsObject(name, value);
         public IObjectBuilder SetAttribute(string name, DateTime value) => SetAttributeAsObject(name, value);
         public IObjectBuilder SetAttribute(string name, Guid value) => SetAttributeAsObject(name, value);
         public IObjectBuilder SetAttribute(string name, int[] value) => SetAttributeAsObject(name, value);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
+using System.Threading.Tasks;
 using Ascon.Pilot.SDK;
 using Valvofen.Client.Workflow.Enums;
 using Valvofen.Client.Workflow.Models.WorkflowTrigger;
@@ -20,7 +21,7 @@ namespace Valvofen.Client.Tests.Workflow
         private static T Row<T>(WorkflowTriggerControlViewModel vm, string header) => vm.Attributes.OfType<T>().Single(r => ((IAttributeRowViewModel)r).Header == header);
 
         [Fact]
-        public void CreateAndEditTrigger_StoresNameEventsTypeTemplateAndConfiguration()
+        public async Task CreateAndEditTrigger_StoresNameEventsTypeTemplateAndConfiguration()
         {
             var f = new WorkflowFixture();
             // окно "Создать настройки маршрута" на папке триггеров (Main)
@@ -53,7 +54,7 @@ namespace Valvofen.Client.Tests.Workflow
                 JsonSerializer.Deserialize<Dictionary<string, string>>((string)trigger.Attributes["configuration"]));
 
             // окно "Правка настроек" на триггере: значения читаются обратно и сохраняются изменёнными
-            var edit = new WorkflowTriggerViewModel(f.Service.WorkflowTriggerService, WorkflowTriggerShowModes.Edit, trigger);
+            var edit = await new UiThread().Run(() => Task.FromResult(new WorkflowTriggerViewModel(f.Service.WorkflowTriggerService, WorkflowTriggerShowModes.Edit, trigger)));
             Wait(() => edit.SelectedTemplate != null && Row<AttributeReferenceBookRowViewModel>(edit, "Договор").Value != null);
             Assert.Equal(f.Template1.Id, edit.SelectedTemplate.Value.Id);
             Assert.True(edit.IsCreateEvent && !edit.IsChangeEvent);

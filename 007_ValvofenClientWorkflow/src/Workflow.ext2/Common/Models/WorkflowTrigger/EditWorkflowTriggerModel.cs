@@ -30,7 +30,6 @@ namespace Valvofen.Client.Workflow.Models.WorkflowTrigger
             IDataObject workflowSettings) : base(service)
         {
             WorkflowSettings = workflowSettings;
-            if (Templates != null) OnLoadedTemplateValues();
             
             if (workflowSettings.Attributes.TryGetValue("name", out var value))
                 Name = (string) value;
@@ -61,7 +60,7 @@ namespace Valvofen.Client.Workflow.Models.WorkflowTrigger
         /// <inheritdoc />
         protected override void OnLoadedTemplateValues()
         {
-            if (WorkflowSettings == null || !WorkflowSettings.Attributes.TryGetValue("template", out var value))
+            if (!WorkflowSettings.Attributes.TryGetValue("template", out var value))
                 return;
             
             var templateId = (Guid) value;
