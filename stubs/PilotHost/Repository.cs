@@ -12,7 +12,8 @@ using Ascon.Pilot.SDK;
 namespace PilotHost
 {
     /// <summary>
-    /// Наблюдаемая последовательность, которая отдаёт значения в пуле потоков после подписки
+    /// Наблюдаемая последовательность, которая отдаёт значения после подписки: в контексте синхронизации подписчика
+    /// (как клиент отдаёт их в поток окна), а без него - в пуле потоков
     /// </summary>
     public class DeferredObservable<T> : IObservable<T>
     {
@@ -38,8 +39,11 @@ namespace PilotHost
                 }
             }
 
+            var context = SynchronizationContext.Current;
             if (_synchronous)
                 Deliver();
+            else if (context != null)
+                context.Post(_ => Deliver(), null);
             else
                 Task.Run(Deliver);
             return subscription;

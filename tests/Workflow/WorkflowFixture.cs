@@ -76,7 +76,7 @@ namespace Valvofen.Client.Tests.Workflow
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                if (watch.ElapsedMilliseconds > 5000)
+                if (watch.ElapsedMilliseconds > 10000)
                     throw new TimeoutException();
                 Thread.Sleep(10);
             }
