@@ -71,11 +71,12 @@ namespace Valvofen.Client.Workflow
                     .Must(ObjectFields.TypeId.Be(triggerType.Id))
                     .Must(AttributeFields.String(AttributeNames.TYPE).Be(dataObject.Type.Name));
                 var ids = await new SearchResultLoader(_searchService).Search(builder);
-                var triggers = await new DataObjectLoader(_repository).Load(ids, t => t.ObjectStateInfo.State == ObjectState.Alive);
+                var loader = new DataObjectLoader(_repository);
+                var triggers = await loader.Load(ids, t => t.ObjectStateInfo.State == ObjectState.Alive);
                 foreach (var trigger in triggers.Where(t => IsMatch(t, dataObject, triggerEvent)))
                 {
                     var templateId = (Guid)trigger.Attributes[AttributeNames.TEMPLATE];
-                    var template = (await new DataObjectLoader(_repository).Load(templateId)).First();
+                    var template = (await loader.Load(templateId)).First();
                     var item = _taskTemplateParser.Parse((string)template.Attributes[TASK_TEMPLATE_VALUE]);
                     _workflowTriggerService.CreateWorkflowFromTemplate(dataObject, templateId, item);
                 }

@@ -130,7 +130,6 @@ namespace PilotHost
             _items.AddRange(hostItems ?? new string[0]);
         }
 
-        public IReadOnlyList<string> Added => _items;
         public IEnumerable<string> ItemNames => _items;
         public int Count => _items.Count;
 

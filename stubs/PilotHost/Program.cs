@@ -72,14 +72,14 @@ namespace PilotHost
                     var builder = new ItemsBuilder();
                     menu.Build(builder, context);
                     Thread.Sleep(200);
-                    Console.WriteLine($"menu {menu.GetType().FullName} on {selection.Key}: {string.Join(", ", builder.Added.DefaultIfEmpty("(no items)"))}");
+                    Console.WriteLine($"menu {menu.GetType().FullName} on {selection.Key}: {string.Join(", ", builder.ItemNames.DefaultIfEmpty("(no items)"))}");
                 }
                 foreach (var toolbar in toolbars)
                 {
                     var builder = new ItemsBuilder();
                     toolbar.Build(builder, context);
                     Thread.Sleep(200);
-                    Console.WriteLine($"toolbar {toolbar.GetType().FullName} on {selection.Key}: {string.Join(", ", builder.Added.DefaultIfEmpty("(no items)"))}");
+                    Console.WriteLine($"toolbar {toolbar.GetType().FullName} on {selection.Key}: {string.Join(", ", builder.ItemNames.DefaultIfEmpty("(no items)"))}");
                 }
             }
 

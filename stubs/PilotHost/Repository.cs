@@ -18,12 +18,10 @@ namespace PilotHost
     public class DeferredObservable<T> : IObservable<T>
     {
         private readonly Func<IEnumerable<T>> _values;
-        private readonly bool _synchronous;
 
-        public DeferredObservable(Func<IEnumerable<T>> values, bool synchronous = false)
+        public DeferredObservable(Func<IEnumerable<T>> values)
         {
             _values = values;
-            _synchronous = synchronous;
         }
 
         public IDisposable Subscribe(IObserver<T> observer)
@@ -40,9 +38,7 @@ namespace PilotHost
             }
 
             var context = SynchronizationContext.Current;
-            if (_synchronous)
-                Deliver();
-            else if (context != null)
+            if (context != null)
                 context.Post(_ => Deliver(), null);
             else
                 Task.Run(Deliver);

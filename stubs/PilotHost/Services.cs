@@ -123,22 +123,14 @@ namespace PilotHost
         public void Dispose() => _dispose();
     }
 
+    /// <summary>
+    /// Параметры диалога: выбор здесь задаёт тест, поэтому параметры не влияют на ответ
+    /// </summary>
     public class DialogOptions : IPilotDialogOptions
     {
-        public bool AllowMultiSelect { get; private set; }
-        public bool AllowChecking { get; private set; }
+        public IPilotDialogOptions WithAllowMultiSelect(bool allow) => this;
 
-        public IPilotDialogOptions WithAllowMultiSelect(bool allow)
-        {
-            AllowMultiSelect = allow;
-            return this;
-        }
-
-        public IPilotDialogOptions WithAllowChecking(bool allow)
-        {
-            AllowChecking = allow;
-            return this;
-        }
+        public IPilotDialogOptions WithAllowChecking(bool allow) => this;
     }
 
     /// <summary>
@@ -148,7 +140,6 @@ namespace PilotHost
     {
         public List<IDataObject> ReferenceBookSelection { get; } = new List<IDataObject>();
         public List<IOrganisationUnit> OrganisationUnitSelection { get; } = new List<IOrganisationUnit>();
-        public List<string> Balloons { get; } = new List<string>();
 
         public IPilotDialogOptions NewOptions() => new DialogOptions();
 
@@ -159,31 +150,25 @@ namespace PilotHost
 
         public IEnumerable<IOrganisationUnit> ShowOrganisationUnitSelectorDialog(IPilotDialogOptions options) => OrganisationUnitSelection.ToList();
 
-        public void ShowBalloon(string title, string text, PilotBalloonIcon icon)
-        {
-            Balloons.Add(title + ": " + text);
-            Console.WriteLine($"[balloon] {title}: {text}");
-        }
-    }
-
-    public class TabServiceProvider : ITabServiceProvider
-    {
-        public List<Guid> ShownElements { get; } = new List<Guid>();
-        public List<string> OpenedTabs { get; } = new List<string>();
-
-        public void ShowElement(Guid id) => ShownElements.Add(id);
-
-        public void OpenTabPage(string title, FrameworkElement view, bool isInOtherPane = false) => OpenedTabs.Add(title);
+        public void ShowBalloon(string title, string text, PilotBalloonIcon icon) => Console.WriteLine($"[balloon] {title}: {text}");
     }
 
     /// <summary>
-    /// Команды Pilot-Storage: запоминаются, публикация не выполняется (нет драйвера Pilot-Storage)
+    /// Вкладки клиента: печатает, что было бы открыто
+    /// </summary>
+    public class TabServiceProvider : ITabServiceProvider
+    {
+        public void ShowElement(Guid id) => Console.WriteLine($"[show] {id}");
+
+        public void OpenTabPage(string title, FrameworkElement view, bool isInOtherPane = false) => Console.WriteLine($"[tab] {title}");
+    }
+
+    /// <summary>
+    /// Команды Pilot-Storage: печатаются, публикация не выполняется (нет драйвера Pilot-Storage)
     /// </summary>
     public class StorageCommandController : IPilotStorageCommandController
     {
-        public List<string> Executed { get; } = new List<string>();
-
-        public void Execute(PilotStorageCommand command, string[] paths) => Executed.AddRange(paths.Select(p => command + " " + p));
+        public void Execute(PilotStorageCommand command, string[] paths) => Console.WriteLine($"[storage] {command} {string.Join(", ", paths)}");
     }
 
     public class FileProvider : IFileProvider

@@ -175,7 +175,7 @@ namespace Valvofen.Client.Tests.ReferenceBooks
             var builder = new ItemsBuilder(new[] { "hostItem" });
             menu.Build(builder, new ObjectsViewContext(new[] { Folder }));
 
-            Assert.Equal(new[] { "hostItem" }, builder.Added);
+            Assert.Equal(new[] { "hostItem" }, builder.ItemNames);
         }
     }
 }

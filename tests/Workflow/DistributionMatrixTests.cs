@@ -118,8 +118,8 @@ namespace Valvofen.Client.Tests.Workflow
                 var toolbar = new ItemsBuilder(new[] { "host" });
                 main.Build((Ascon.Pilot.SDK.Menu.IMenuBuilder)menu, new ObjectsViewContext(new[] { selected }));
                 main.Build((Ascon.Pilot.SDK.Toolbar.IToolbarBuilder)toolbar, new ObjectsViewContext(new[] { selected }));
-                Assert.Equal(new[] { "host" }, menu.Added);
-                Assert.Equal(new[] { "host" }, toolbar.Added);
+                Assert.Equal(new[] { "host" }, menu.ItemNames);
+                Assert.Equal(new[] { "host" }, toolbar.ItemNames);
             }
         }
     }

@@ -71,12 +71,12 @@ namespace Valvofen.Client.Workflow.Services
             var result = new List<InitiatedWorkflowModel>();
             foreach (var workflow in await loader.Load(workflowIds))
             {
-                foreach (var step in await new DataObjectLoader(ObjectsRepository).Load(workflow.Children))
+                foreach (var step in await loader.Load(workflow.Children))
                 {
-                    foreach (var task in await new DataObjectLoader(ObjectsRepository).Load(step.Children))
+                    foreach (var task in await loader.Load(step.Children))
                     {
                         var sourceId = task.Relations.FirstOrDefault(r => r.Type == ObjectRelationType.Child)?.TargetId;
-                        var source = sourceId == null ? null : (await new DataObjectLoader(ObjectsRepository).Load(sourceId.Value)).FirstOrDefault();
+                        var source = sourceId == null ? null : (await loader.Load(sourceId.Value)).FirstOrDefault();
                         result.Add(new InitiatedWorkflowModel(this, filtersCacheActions, source, workflow, step, task));
                     }
                 }
@@ -89,12 +89,13 @@ namespace Valvofen.Client.Workflow.Services
         /// </summary>
         public async Task<IReadOnlyList<InitiatedWorkflowModel>> GetRelatedWorkflow(IIwFiltersCacheActions filtersCacheActions, IDataObject dataObject)
         {
+            var loader = new DataObjectLoader(ObjectsRepository);
             var taskIds = dataObject.Relations.Where(r => r.Type == ObjectRelationType.Child).Select(r => r.TargetId);
             var result = new List<InitiatedWorkflowModel>();
-            foreach (var task in await new DataObjectLoader(ObjectsRepository).Load(taskIds))
+            foreach (var task in await loader.Load(taskIds))
             {
-                var step = (await new DataObjectLoader(ObjectsRepository).Load(task.ParentId)).FirstOrDefault();
-                var workflow = step == null ? null : (await new DataObjectLoader(ObjectsRepository).Load(step.ParentId)).FirstOrDefault();
+                var step = (await loader.Load(task.ParentId)).FirstOrDefault();
+                var workflow = step == null ? null : (await loader.Load(step.ParentId)).FirstOrDefault();
                 result.Add(new InitiatedWorkflowModel(this, filtersCacheActions, dataObject, workflow, step, task));
             }
             return result;
