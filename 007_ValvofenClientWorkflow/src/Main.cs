@@ -113,10 +113,10 @@ namespace Valvofen.Client.Workflow
                     _tabServiceProvider.OpenTabPage(Resources.Tab_DistributionMatrix, new DistributionMatrixPage(_distributionMatrixService, selectedObject));
                     break;
                 case MENU_ITEM_CREATE_WORKFLOW_TRIGGER:
-                    new WorkflowTriggerWindow(new WorkflowTriggerViewModel(_distributionMatrixService.WorkflowTriggerService, WorkflowTriggerShowModes.Create, selectedObject)).ShowDialog();
+                    new WorkflowSettingsWindow(new WorkflowTriggerViewModel(_distributionMatrixService.WorkflowTriggerService, WorkflowTriggerShowModes.Create, selectedObject)).ShowDialog();
                     break;
                 case MENU_ITEM_EDIT_WORKFLOW_TRIGGER:
-                    new WorkflowTriggerWindow(new WorkflowTriggerViewModel(_distributionMatrixService.WorkflowTriggerService, WorkflowTriggerShowModes.Edit, selectedObject)).ShowDialog();
+                    new WorkflowSettingsWindow(new WorkflowTriggerViewModel(_distributionMatrixService.WorkflowTriggerService, WorkflowTriggerShowModes.Edit, selectedObject)).ShowDialog();
                     break;
                 case MENU_ITEM_RELATED_WORKFLOWS:
                     _tabServiceProvider.OpenTabPage(Resources.ToolbarItem_RelatedWorkflows, new InitiatedWorkflowsPage(_distributionMatrixService, selectedObject));

@@ -67,6 +67,7 @@ namespace Valvofen.Client.Workflow
             {
                 var dataObject = change.New;
                 var triggerEvent = change.Old == null ? WorkflowTriggerEvents.Create : WorkflowTriggerEvents.Change;
+                if (change.Old != null && !IsAttributesChanged(change.Old, dataObject)) continue; // связь или дочерний объект, а не правка
                 var builder = _searchService.GetEmptyQueryBuilder()
                     .Must(ObjectFields.TypeId.Be(triggerType.Id))
                     .Must(AttributeFields.String(AttributeNames.TYPE).Be(dataObject.Type.Name));
@@ -91,6 +92,15 @@ namespace Valvofen.Client.Workflow
                 return true;
             var confAttributes = JsonSerializer.Deserialize<Dictionary<string, string>>((string)configuration);
             return confAttributes.All(c => dataObject.Attributes.TryGetValue(c.Key, out var value) && IsEqual(value, c.Value));
+        }
+
+        /// <summary>
+        /// Изменены ли значения атрибутов (массивы сравниваются поэлементно)
+        /// </summary>
+        private static bool IsAttributesChanged(IDataObject old, IDataObject dataObject)
+        {
+            return old.Attributes.Count != dataObject.Attributes.Count || old.Attributes.Any(a => !dataObject.Attributes.TryGetValue(a.Key, out var value)
+                || (a.Value is Array array && value is Array newArray ? !array.Cast<object>().SequenceEqual(newArray.Cast<object>()) : !Equals(a.Value, value)));
         }
 
         /// <summary>

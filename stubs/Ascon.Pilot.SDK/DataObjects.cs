@@ -10,11 +10,11 @@ namespace Ascon.Pilot.SDK
 
     public enum ObjectState { Alive, Frozen, InRecycleBin, DeletedPermanently }
 
-    public enum ObjectRelationType { Plain, Link, SourceFiles, Attachment, Parent, Child, Manual, Assignment, ReferenceSource }
+    public enum ObjectRelationType { Plain, Link, SourceFiles, Child, Manual, Assignment, ReferenceSource }
 
     public enum AttributeType { Integer, Double, DateTime, String, Decimal, Numerator, UserState, OrgUnit, ElementBook, Array }
 
-    public enum UserStateColorNames { None }
+    public enum UserStateColorNames { }
 
     public interface IDataObject
     {

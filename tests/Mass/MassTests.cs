@@ -43,7 +43,8 @@ namespace Valvofen.Client.Tests.Mass
             _file = r.AddType("File", S("$Title"));
             _doc = r.AddType(ModuleConfChecker.Conf.DocumentTypeName, S("code", "Код"), S("name", "Наименование"),
                 new AttributeInfo("state", AttributeType.UserState, "Состояние", machine.Id.ToString()),
-                new AttributeInfo("stage", AttributeType.String, "Стадия", "<Attr DefaultItemIndex=\"2\"><Item>П</Item><Item>Р</Item></Attr>"));
+                new AttributeInfo("stage", AttributeType.String, "Стадия", "<Attr DefaultItemIndex=\"2\"><Item>П</Item><Item>Р</Item></Attr>"),
+                new AttributeInfo("format", AttributeType.String, "Формат", "<Attr><Item>A1</Item><Item>A3</Item></Attr>")); // без значения по умолчанию
             _doc.IsMountable = true;
             _folder = r.AddType("folder", S("name", "Имя"));
             _folder.ChildTypes.Add(_doc.Id);
@@ -156,7 +157,7 @@ namespace Valvofen.Client.Tests.Mass
         }
 
         private DataObject AddDoc(string code, UserState state, string stage = "Р") =>
-            _host.Add(_folderObj.Id, _doc, new { code, name = "Документ " + code, state = state.Id, stage });
+            _host.Add(_folderObj.Id, _doc, new { code, name = "Документ " + code, state = state.Id, stage, format = "A3" });
 
         private FilterModel Filter(FilterService filterService, string codeGlob, IUserState state)
         {

@@ -63,10 +63,11 @@ namespace Valvofen.Client.Tests.Workflow
         {
             var f = new WorkflowFixture();
             var document = f.Host.Add(f.Folder.Id, f.Document, new { title = "Документ" });
-            var task = new Item { TypeId = f.TaskType.Id, Attributes = { { "title", "Проверить" }, { "description", "описание" }, { "executor", new[] { 1 } },
+            var checklist = f.Host.Add(f.Folder.Id, f.Document, new { title = "Чек-лист" });
+            var task = new Item { TypeId = f.TaskType.Id, Attachments = new[] { checklist.Id }, Attributes = { { "title", "Проверить" }, { "description", "описание" }, { "executor", new[] { 1 } },
                 { "state", f.TaskState.Id }, { "deadlineDateRelativeForTemplate", "2.00:00:00*03:00:00" }, { "deadlineDate", DateTime.MaxValue } } };
-            var template = new Item { TypeId = f.WorkflowType.Id, Attributes = { { "title", "Процесс" } },
-                Children = new[] { new Item { TypeId = f.StageType.Id, Children = new[] { task } } } };
+            var template = new Item { TypeId = f.WorkflowType.Id, Attributes = { { "title", "Процесс" } }, Attachments = new[] { checklist.Id },
+                Children = new[] { new Item { TypeId = f.StageType.Id, Attachments = new[] { checklist.Id }, Children = new[] { task } } } };
             f.Service.WorkflowTriggerService.CreateWorkflowFromTemplate(document, f.Template1.Id, template);
 
             var fromTemplate = (await f.Service.GetInitiatedWorkflows(new IwFiltersCache(), f.Find(f.Template1.Id))).Single();
@@ -83,6 +84,9 @@ namespace Valvofen.Client.Tests.Workflow
                 Assert.Equal(Valvofen.Client.Base.Utils.DeadlineSplit.Parse("2.00:00:00*03:00:00").GetNewDeadlineFrom(DateTime.UtcNow), model.TaskDeadlineDate);
             }
             Assert.Equal(fromTemplate.Workflow.Id, fromObject.Workflow.Id);
+            var fromAttachment = f.Service.GetRelatedWorkflow(new IwFiltersCache(), f.Find(checklist.Id)); // вложение процесса, этапа и задачи
+            Assert.Same(fromAttachment, await Task.WhenAny(fromAttachment, Task.Delay(3000)));
+            Assert.Equal("Проверить", (await fromAttachment).Single().TaskTitle);
             Assert.Equal(new[] { "Иванов И.И." }, filters.TaskExecutors.Select(p => p.DisplayName));
 
             // правка строки на вкладке "Связанные процессы"

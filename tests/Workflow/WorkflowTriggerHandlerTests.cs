@@ -83,6 +83,8 @@ namespace Valvofen.Client.Tests.Workflow
             f.Host.Modifier.Apply();
             await handler.StartWorkflows(recorder.Changes);
             Assert.Single(Workflows(f));
+            await handler.StartWorkflows(recorder.Changes); // Apply() процесса: документ получил связь с задачей, атрибуты те же
+            Assert.Single(Workflows(f));
         }
 
         [Fact]

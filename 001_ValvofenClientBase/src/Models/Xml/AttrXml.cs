@@ -43,7 +43,7 @@ namespace Valvofen.Client.Base.Models.Xml
             }
             
             attribute = rootElement.Attribute(XName.Get(nameof(DefaultItemIndex)));
-            attrXml.DefaultItemIndex = attribute != null ? Int32.Parse(attribute.Value) - 1 : 0;
+            attrXml.DefaultItemIndex = attribute != null ? Int32.Parse(attribute.Value) - 1 : -1;
 
             attrXml.Items = rootElement.Elements(XName.Get("Item")).Select(xes => xes.Value).ToList();
             if (attrXml.DefaultItemIndex >= attrXml.Items.Count && attrXml.Items.Count > 0)

@@ -92,10 +92,13 @@ namespace Valvofen.Client.Workflow.Services
             var loader = new DataObjectLoader(ObjectsRepository);
             var taskIds = dataObject.Relations.Where(r => r.Type == ObjectRelationType.Child).Select(r => r.TargetId);
             var result = new List<InitiatedWorkflowModel>();
-            foreach (var task in await loader.Load(taskIds))
+            foreach (var task in await loader.Load(taskIds, t => t.ParentId != Guid.Empty))
             {
-                var step = (await loader.Load(task.ParentId)).FirstOrDefault();
-                var workflow = step == null ? null : (await loader.Load(step.ParentId)).FirstOrDefault();
+                // задача - объект под этапом под процессом; вложения процесса и этапа связаны так же, но задачами не являются
+                var step = (await loader.Load(task.ParentId)).First();
+                if (step.ParentId == Guid.Empty) continue;
+                var workflow = (await loader.Load(step.ParentId)).First();
+                if (workflow.ParentId != Guid.Empty) continue;
                 result.Add(new InitiatedWorkflowModel(this, filtersCacheActions, dataObject, workflow, step, task));
             }
             return result;

@@ -14,7 +14,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.ViewModels.Attributes
         public AttributeUserStateViewModel(AttributeUserStateModel model, FilterModel filterModel)
         {
             _model = model;
-            _model.PropertyChanged += (sender, args) => { RaisePropertyChanged(args.PropertyName); };
+            _model.PropertyChanged += (sender, args) => { RaisePropertyChanged(nameof(SelectedValue)); };
 
             ToColumnCommand = new DelegateCommand(() => { filterModel.Columns.Add(_model.TypeInfo.Type, _model.Attribute); },
                 () => _model.TypeInfo.AvailableAsColumns);

@@ -38,7 +38,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Models.Attributes
             Values.Insert(0, NONE);
             IsEditable = attrXml.IsEditable;
             
-            Value = Values[Math.Min(attrXml.DefaultItemIndex + 1, attrXml.Items.Count)];
+            Value = Values[attrXml.DefaultItemIndex + 1];
         }
 
         public bool BeFiltered(IDataObject dataObject)

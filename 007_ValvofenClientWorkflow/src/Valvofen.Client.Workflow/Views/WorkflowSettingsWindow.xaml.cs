@@ -5,9 +5,9 @@ namespace Valvofen.Client.Workflow.Views
     /// <summary>
     /// Окно создания и правки настроек маршрута (триггера)
     /// </summary>
-    public partial class WorkflowTriggerWindow
+    public partial class WorkflowSettingsWindow
     {
-        public WorkflowTriggerWindow(WorkflowTriggerViewModel viewModel)
+        public WorkflowSettingsWindow(WorkflowTriggerViewModel viewModel)
         {
             InitializeComponent();
             DataContext = viewModel;
