@@ -257,7 +257,7 @@ namespace Valvofen.Client.Tests.TRM
             Assert.Contains("Эл. почта получателя", error.Message);
         }
 
-        /// <summary>Входящий TRM с xlsx и zip, созданными генерацией у отправителя</summary>
+        /// <summary>Входящий TRM с xlsx и zip, созданными генерацией у отправителя (в полном zip d2.pdf — в папке docs/)</summary>
         private static async Task<(Site receiver, DataObject incoming, DataObject d1)> Incoming(bool fullZip)
         {
             var sender = new Site();
@@ -267,6 +267,25 @@ namespace Valvofen.Client.Tests.TRM
             var zip = fullZip
                 ? sender.Host.FileBody(sender.Child(outgoing, "TRM-001.zip"), "TRM-001.zip")
                 : Zip(("d1.pdf", D1Pdf), ("d1.docx", D1Docx));
+            if (fullZip)
+            {
+                // d2.pdf переносится в папку архива docs/ (с записью самой папки), строка TRM указывает путь к нему
+                var stream = new MemoryStream();
+                stream.Write(zip, 0, zip.Length);
+                using (var archive = new ZipArchive(stream, ZipArchiveMode.Update, true))
+                {
+                    archive.GetEntry("d2.pdf").Delete();
+                    archive.CreateEntry("docs/");
+                    using (var entry = archive.CreateEntry("docs/d2.pdf").Open())
+                        entry.Write(D2Pdf, 0, D2Pdf.Length);
+                }
+                zip = stream.ToArray();
+                using (var book = new XLWorkbook(new MemoryStream(xlsx)))
+                {
+                    book.Worksheet(1).Column(4).CellsUsed(c => c.GetString() == "d2.pdf").Single().Value = "docs/d2.pdf";
+                    xlsx = TestHost.ToBytes(book);
+                }
+            }
 
             var receiver = new Site();
             var d1 = receiver.Host.Add(receiver.Project.Id, receiver.Doc, new { code = "D-1", name = "Doc one" });

@@ -201,11 +201,14 @@ namespace Valvofen.Client.ImportReferenceBooks.Services
             try
             {
                 xlWorkbook.Save();
-                xlWorkbook.Dispose();
             }
             catch
             {
                 //ignored
+            }
+            finally
+            {
+                xlWorkbook.Dispose();
             }
         }
     }

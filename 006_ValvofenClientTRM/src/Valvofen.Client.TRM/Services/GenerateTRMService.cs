@@ -376,7 +376,7 @@ namespace Valvofen.Client.TRM.Services
                         // Создание архива
                         var entry = zipFile.CreateEntry(file.Name, CompressionLevel.Optimal);
 
-                        var fileStream = _fileProvider.OpenRead(file);
+                        using (var fileStream = _fileProvider.OpenRead(file))
                         using (var entryStream = entry.Open())
                         {
                             fileStream.Seek(0, SeekOrigin.Begin);

@@ -80,7 +80,7 @@ namespace Valvofen.Client.TRM.Services
                         {
                             progress.Report(new ProgressReportArgs { Text = "Скачивание xlsx файла" });
                             xlsxFilePath = Path.Combine(_tempFolder, fileProp.Name);
-                            var source = _fileProvider.OpenRead(fileProp);
+                            using (var source = _fileProvider.OpenRead(fileProp))
                             using (var output = File.OpenWrite(xlsxFilePath))
                             {
                                 source.Seek(0, SeekOrigin.Begin);
@@ -109,7 +109,8 @@ namespace Valvofen.Client.TRM.Services
                                             $"Archive entry is outside of the extraction folder: {zipArchiveEntry.FullName}");
                                     }
 
-                                    zipArchiveEntry.ExtractToFile(extractFileName, true);
+                                    Directory.CreateDirectory(Path.GetDirectoryName(extractFileName));
+                                    if (zipArchiveEntry.Name.Length > 0) zipArchiveEntry.ExtractToFile(extractFileName, true);
                                 }
                             }
                         }

@@ -89,7 +89,7 @@ namespace Valvofen.Client.TRM.Services
             //Загружаем объекты связанных файлов.
             progress.Report(new ProgressReportArgs { Text = "Получение метаданных связанных файлов" });
             var objectLoader = new DataObjectLoader(_repository);
-            var relatedObjects = await objectLoader.Load(_selectedTRM.Children, f => "File".Equals(f.Type.Name));
+            var relatedObjects = await objectLoader.Load(_selectedTRM.Children, f => "File".Equals(f.Type.Name) && f.ActualFileSnapshot.Files.FirstOrDefault() != null);
             token.ThrowIfCancellationRequested();
 
             //Формирование пути к файлу электронной почты.
@@ -100,7 +100,8 @@ namespace Valvofen.Client.TRM.Services
 
             //Формирование файла электронной почты.
             progress.Report(new ProgressReportArgs { Text = "Создание файла электронной почты" });
-            using (var mimeMessage = await MimeMessage.LoadAsync(await GetEmlTemplate(objectLoader), token))
+            using (var emlTemplate = await GetEmlTemplate(objectLoader))
+            using (var mimeMessage = await MimeMessage.LoadAsync(emlTemplate, token))
             {
                 //Установка получателя.
                 if (!_selectedTRM.Attributes.TryGetValue("name_of_recipient", out var name))
