@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Ascon.Pilot.SDK;
@@ -132,11 +133,38 @@ namespace Valvofen.Client.Tests.Base
         }
 
         [Fact]
+        public void Validation_Repeated_TakesPrimaryKeyOfCurrentMacros()
+        {
+            var doc = _host.Add(_folder.Id, _docType, new { code = "D-7", title = "Заголовок" });
+            var manager = Manager(Sheet(new object[] { "$doc.code!", "$doc.title" }));
+            manager.MacrosValidation();
+            manager.MacrosValidation();
+            manager.ClearMacroList();
+            manager.AddMacro("$doc.title!", 1, 1);
+            manager.MacrosValidation();
+            Assert.Equal("Заголовок", manager.GetPrimaryKeyValue(doc));
+        }
+
+        [Fact]
+        public async Task TemplateCopy_IsAwaitedAndFailsToCaller()
+        {
+            var templateType = _host.Repository.AddType("valvofen_excel_template", new AttributeInfo("name", AttributeType.String));
+            var template = _host.Add(_host.Repository.Root.Id, templateType, new { name = "Шаблон" });
+            _host.Add(template.Id, _host.Repository.AddType("File"), null, ("t.xlsx", new byte[] { 1, 2, 3 }));
+            var manager = new ExcelTemplateManager(_host.Search, _host.Repository, _host.FileProvider);
+            var path = Path.GetTempFileName();
+            await manager.FindAndCreateCopy("Шаблон", path);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(path));
+            File.Delete(path);
+            await Assert.ThrowsAsync<ExcelTemplateNotFoundException>(() => manager.FindAndCreateCopy("Нет такого", path));
+        }
+
+        [Fact]
         public async Task Export_CollectsOwnParentAndLinkMacros()
         {
             var linkedType = _host.Repository.AddType("crs", new AttributeInfo("code", AttributeType.String));
             var linked = _host.Add(_folder.Id, linkedType, new { code = "CRS-1" });
-            var doc = _host.Add(_folder.Id, _docType, new { code = "D-1", title = "Документ", state = _approved.Id });
+            var doc = _host.Add(_folder.Id, _docType, new { code = "D-1", title = "Документ", state = _approved.Id, @ref = new string[0] });
             var id = Guid.NewGuid();
             _host.Modifier.CreateLink(new Relation { Id = id, TargetId = doc.Id, Type = ObjectRelationType.Link },
                 new Relation { Id = id, TargetId = linked.Id, Type = ObjectRelationType.Link });
@@ -144,7 +172,7 @@ namespace Valvofen.Client.Tests.Base
             doc = _host.Repository.Find(doc.Id);
 
             var export = new ExcelExportManager(_host.Repository, true);
-            foreach (var macro in new[] { "$doc.code", "$doc.state", "$doc.parent.name", "$doc.link.crs.code", "$doc.creator" })
+            foreach (var macro in new[] { "$doc.code", "$doc.state", "$doc.parent.name", "$doc.link.crs.code", "$doc.creator", "$doc.ref.code" })
                 export.AddMacro(macro);
             var values = await export.CollectAttributeValues(doc);
 
@@ -154,6 +182,7 @@ namespace Valvofen.Client.Tests.Base
             Assert.Equal("Папка", values["$doc.parent.name"].ToString());
             Assert.Equal("CRS-1", values["$doc.link.crs.code"].ToString());
             Assert.Equal(_host.Repository.CurrentPerson.DisplayName, values["$doc.creator"].ToString());
+            Assert.Equal("", values["$doc.ref.code"]);
 
             var text = new TextMacroManager(_host.Repository, true);
             text.AddMacrosFromText("Документ {$doc.code} ({$doc.parent.name}){$doc.count}");

@@ -171,10 +171,10 @@ namespace Valvofen.Client.Base.Managers
                         // the attribute definitely has a value
                         requiredAttributes.Remove(macro.PartName);
 
-                        if (macro.IsPrimaryKey && !this._primaryKeyByType.ContainsKey(part.PartName))
+                        if (macro.IsPrimaryKey && !hasPrimaryKey)
                         {
                             hasPrimaryKey = true;
-                            this._primaryKeyByType.Add(part.PartName, macro.PartName);
+                            this._primaryKeyByType[part.PartName] = macro.PartName;
                         }
 
                         if (macro.MacroPartByPartName.Count > 1)

@@ -61,12 +61,12 @@ namespace Valvofen.Client.Base.Managers
             return new Info(_fileProvider.OpenRead(file), templateDocument);
         }
 
-        public async void FindAndCreateCopy(string templateName, string copyFileName)
+        public async Task FindAndCreateCopy(string templateName, string copyFileName)
         {
             var result = await FindAndGet(templateName);
             
             using var outStream = File.Create(copyFileName);
-            var srcStream = result.Stream;
+            using var srcStream = result.Stream;
             srcStream.Seek(0, SeekOrigin.Begin);
             await srcStream.CopyToAsync(outStream);
         }
@@ -79,7 +79,7 @@ namespace Valvofen.Client.Base.Managers
         public async Task<Info> FindEndGetCopy(string templateName)
         {
             var result = await FindAndGet(templateName);
-            var stream = result.Stream;
+            using var stream = result.Stream;
 
             stream.Seek(0, SeekOrigin.Begin);
             var streamCopy = new MemoryStream();

@@ -11,7 +11,7 @@ namespace Valvofen.Client.Base.Extensions
             if (element == null) return null;
 
             var parent = VisualTreeHelper.GetParent(element);
-            if (parent == null && ((FrameworkElement)element).Parent != null)
+            if (parent == null && (element as FrameworkElement)?.Parent != null)
                 parent = ((FrameworkElement)element).Parent;
             if (parent == null) return null;
 

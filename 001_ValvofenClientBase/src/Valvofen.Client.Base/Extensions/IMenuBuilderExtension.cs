@@ -7,7 +7,7 @@ namespace Valvofen.Client.Base.Extensions
     {
         public static void AddSeparatorIfNot(this IMenuBuilder builder)
         {
-            if (!"Separator".Equals(builder.ItemNames.Last()))
+            if (!"Separator".Equals(builder.ItemNames.LastOrDefault()))
             {
                 builder.AddSeparator(builder.Count);
             }

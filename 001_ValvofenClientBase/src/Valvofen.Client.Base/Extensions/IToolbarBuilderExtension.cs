@@ -7,7 +7,7 @@ namespace Valvofen.Client.Base.Extensions
     {
         public static void AddSeparatorIfNot(this IToolbarBuilder builder)
         {
-            if (!"tbiSeparator".Equals(builder.ItemNames.Last()))
+            if (!"tbiSeparator".Equals(builder.ItemNames.LastOrDefault()))
             {
                 builder.AddSeparator(builder.Count);
             }

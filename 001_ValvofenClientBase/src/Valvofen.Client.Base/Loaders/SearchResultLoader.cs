@@ -45,6 +45,7 @@ namespace Valvofen.Client.Base.Loaders
         public void OnCompleted()
         {
             _subscription?.Dispose();
+            _result.TrySetResult(new List<Guid>());
         }
     }
 }

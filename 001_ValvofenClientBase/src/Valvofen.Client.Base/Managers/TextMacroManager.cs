@@ -76,7 +76,7 @@ namespace Valvofen.Client.Base.Managers
                     value = string.Empty;
 
                 var macro = MACRO_START + macroInfo.Macro + MACRO_END;
-                result = result.Replace(macro, value.ToString());
+                result = result.Replace(macro, value?.ToString());
             }
 
             return result;

@@ -280,7 +280,7 @@ namespace Valvofen.Client.Base.Managers
 
             var result = new Dictionary<string, object>();
 
-            var attributeByName = RegisterTypeAttributes(_dataObjectByGuid[rbiGuids.First()].Type);
+            var attributeByName = rbiGuids.Length == 0 ? null : RegisterTypeAttributes(_dataObjectByGuid[rbiGuids.First()].Type);
 
             foreach (var attribute in secondPart.MacroPartByPartName.Values)
             {

@@ -55,7 +55,7 @@ namespace Valvofen.Client.Base.Models.Xml
 
             while ((attrStartIndex = result.IndexOf('{')) != -1)
             {
-                var attrLastIndex = result.IndexOf('}');
+                var attrLastIndex = result.IndexOf('}', attrStartIndex);
 
                 if (attrLastIndex != -1)
                 {
