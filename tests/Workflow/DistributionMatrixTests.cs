@@ -59,6 +59,33 @@ namespace Valvofen.Client.Tests.Workflow
         }
 
         [Fact]
+        public async Task MatrixRows_BoundWhileLoading_ShowTheirTemplateOnceLoaded()
+        {
+            var f = new WorkflowFixture();
+            foreach (var (name, template) in new[] { ("Т1", f.Template1), ("Т2", f.Template2), ("Т3", f.Template1) })
+                f.Host.Add(f.Folder.Id, f.Trigger, new { name, events = 1L, type = "document", template = template.Id, configuration = "{}" });
+
+            // страница связывает строки сразу, пока общий список шаблонов и шаблоны строк ещё загружаются
+            WorkflowSettingsRowModel.ResetLoadTemplatesLock();
+            var ui = new UiThread();
+            var shown = new Dictionary<string, Guid?>();
+            var rows = await ui.Run(async () =>
+            {
+                var list = await f.Service.GetListOfWorkflowSettings(new DmFiltersCache(), f.Find(f.Folder.Id));
+                foreach (var row in list.Select(r => new DistributionMatrixRowViewModel(f.Service, r)))
+                {
+                    shown[row.Model.WorkflowSettingsName] = row.SelectedWorkflowSettingsTemplate?.Id;
+                    row.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(row.SelectedWorkflowSettingsTemplate)) shown[row.Model.WorkflowSettingsName] = row.SelectedWorkflowSettingsTemplate?.Id; };
+                }
+                return list;
+            });
+            Wait(() => rows.All(r => r.WorkflowSettingsTemplate != null));
+            await ui.Run(() => Task.FromResult(0));
+
+            Assert.Equal(new Guid?[] { f.Template1.Id, f.Template2.Id, f.Template1.Id }, new[] { "Т1", "Т2", "Т3" }.Select(n => shown[n]));
+        }
+
+        [Fact]
         public async Task WorkflowFromTemplate_IsListedFromTemplateAndFromObject_AndTaskEditsAreStored()
         {
             var f = new WorkflowFixture();
@@ -93,8 +120,11 @@ namespace Valvofen.Client.Tests.Workflow
             var row = new InitiatedWorkflowRowViewModel(f.Service, fromObject);
             row.BeginEdit();
             row.TaskTitle = "отменено";
+            var shown = new List<string>();
+            row.PropertyChanged += (s, e) => shown.Add(e.PropertyName);
             row.EndEdit(false);
             Assert.Equal("Проверить", row.TaskTitle);
+            Assert.Contains("TaskTitle", shown);
             row.BeginEdit();
             row.TaskTitle = "Проверить срочно";
             row.NewWorkflowTitle = "Процесс 2";

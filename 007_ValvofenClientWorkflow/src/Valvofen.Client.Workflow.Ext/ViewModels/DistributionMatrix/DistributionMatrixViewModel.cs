@@ -1,8 +1,10 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Data;
 using Ascon.Pilot.SDK;
 using Ascon.Pilot.Theme;
+using Valvofen.Client.Base;
 using Valvofen.Client.Base.Models.Toolbar;
 using Valvofen.Client.Workflow.Enums;
 using Valvofen.Client.Workflow.Models.DistributionMatrix;
@@ -166,8 +168,15 @@ namespace Valvofen.Client.Workflow.ViewModels.DistributionMatrix
         private async void InitAsync(IDataObject workflowSettingsFolder)
         {
             WorkflowSettingsRowModel.ResetLoadTemplatesLock();
-            var list = await _service.GetListOfWorkflowSettings(Filters, workflowSettingsFolder);
-            ListOfWorkflowSettings.AddRange(list.Select(wss => new DistributionMatrixRowViewModel(_service, wss)));
+            try
+            {
+                var list = await _service.GetListOfWorkflowSettings(Filters, workflowSettingsFolder);
+                ListOfWorkflowSettings.AddRange(list.Select(wss => new DistributionMatrixRowViewModel(_service, wss)));
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e);
+            }
         }
     }
 }

@@ -78,7 +78,8 @@ namespace Valvofen.Client.Workflow.ViewModels.WorkflowTrigger
             }
         }
 
-        public ObservableAttributeCollection Attributes => new ObservableAttributeCollection(Model.Attributes, ShowMode);
+        private ObservableAttributeCollection _attributes;
+        public ObservableAttributeCollection Attributes => _attributes ??= new ObservableAttributeCollection(Model.Attributes, ShowMode);
 
         public DelegateCommand CreateOrUpdateCommand { get; protected set; }
 
@@ -101,6 +102,8 @@ namespace Valvofen.Client.Workflow.ViewModels.WorkflowTrigger
             };
             Model.PropertyChanged += (sender, args) =>
             {
+                if (nameof(Attributes).Equals(args.PropertyName))
+                    _attributes = null;
                 RaisePropertyChanged(args.PropertyName);
                 if (nameof(SelectedTemplate).Equals(args.PropertyName))
                     CreateOrUpdateCommand?.RaiseCanExecuteChanged();

@@ -1,5 +1,6 @@
 using Ascon.Pilot.SDK;
 using Ascon.Pilot.Theme;
+using Valvofen.Client.Base;
 using Valvofen.Client.Base.Models.Toolbar;
 using Valvofen.Client.Workflow.Models.InitiatedWorkflow;
 using Valvofen.Client.Workflow.Properties;
@@ -58,16 +59,23 @@ namespace Valvofen.Client.Workflow.ViewModels.InitiatedWorkflow
 
         private async void InitAsync(DistributionMatrixService service, IDataObject dataObject)
         {
-            IEnumerable<InitiatedWorkflowModel> initiatedWorkflows;
-            if ("Task_template_05339782-CCBA-4786-80C3-0F6C7E0EF3C5".Equals(dataObject.Type.Name))
+            try
             {
-                initiatedWorkflows = await service.GetInitiatedWorkflows(Filters, dataObject);
+                IEnumerable<InitiatedWorkflowModel> initiatedWorkflows;
+                if ("Task_template_05339782-CCBA-4786-80C3-0F6C7E0EF3C5".Equals(dataObject.Type.Name))
+                {
+                    initiatedWorkflows = await service.GetInitiatedWorkflows(Filters, dataObject);
+                }
+                else
+                {
+                    initiatedWorkflows = await service.GetRelatedWorkflow(Filters, dataObject);
+                }
+                InitiatedWorkflows.AddRange(initiatedWorkflows.Select(iws => new InitiatedWorkflowRowViewModel(service, iws)));
             }
-            else
+            catch (Exception e)
             {
-                initiatedWorkflows = await service.GetRelatedWorkflow(Filters, dataObject);
+                Logger.Error(e);
             }
-            InitiatedWorkflows.AddRange(initiatedWorkflows.Select(iws => new InitiatedWorkflowRowViewModel(service, iws)));
         }
 
         public ObservableCollection<ToolbarButtonItem> ToolbarItems { get; } = new ObservableCollection<ToolbarButtonItem>();

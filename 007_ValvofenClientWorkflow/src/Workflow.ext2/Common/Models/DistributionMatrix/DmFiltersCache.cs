@@ -64,6 +64,7 @@ namespace Valvofen.Client.Workflow.Models.DistributionMatrix
             if (isApply)
                 _current = _edit;
             _edit = null;
+            AllPropertyChanged();
         }
 
         private void AllPropertyChanged()

@@ -7,6 +7,8 @@ using Prism.Mvvm;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.Json;
+using System.Threading.Tasks;
+using Valvofen.Client.Base;
 
 namespace Valvofen.Client.Workflow.Models.DistributionMatrix
 {
@@ -16,6 +18,7 @@ namespace Valvofen.Client.Workflow.Models.DistributionMatrix
     public class WorkflowSettingsRowModel : BindableBase
     {
         private static volatile bool _loadedTemplates;
+        private static Task<IReadOnlyList<IDataObject>> _allTemplates;
         
         private readonly DistributionMatrixService _service;
         private readonly IDmFiltersCacheActions _filtersCacheActions;
@@ -90,6 +93,10 @@ namespace Valvofen.Client.Workflow.Models.DistributionMatrix
         {
             get
             {
+                // пока шаблоны загружаются, выбирать не из чего
+                if (_workflowSettingsTemplate == null || WorkflowSettingsTemplates == null)
+                    return _selectedWorkflowSettingsTemplate;
+
                 if (_selectedWorkflowSettingsTemplate == null)
                 {
                     _selectedWorkflowSettingsTemplate = WorkflowSettingsTemplates
@@ -137,11 +144,23 @@ namespace Valvofen.Client.Workflow.Models.DistributionMatrix
     
         private async void InitAsync()
         {
-            // Загрузить все шаблоны обзорных листов
+            // Загрузить все шаблоны обзорных листов: загрузку начинает первая строка, остальные строки ждут её же
             if (!_loadedTemplates)
             {
                 _loadedTemplates = true;
-                WorkflowSettingsTemplates = new ObservableCollection<IDataObject>(await _service.GetAllTemplates());
+                WorkflowSettingsTemplates = null;
+                _allTemplates = _service.GetAllTemplates();
+            }
+            try
+            {
+                var allTemplates = await _allTemplates;
+                WorkflowSettingsTemplates ??= new ObservableCollection<IDataObject>(allTemplates);
+            }
+            catch (Exception e)
+            {
+                // загрузка не удалась: следующая строка загрузит шаблоны снова
+                _loadedTemplates = false;
+                Logger.Error(e);
             }
                 
             var loader = new DataObjectLoader(_service.ObjectsRepository);
@@ -149,6 +168,9 @@ namespace Valvofen.Client.Workflow.Models.DistributionMatrix
             var workflowSettingsTemplates = await loader.Load(workflowSettingsTemplate);
             WorkflowSettingsTemplate = workflowSettingsTemplates.FirstOrDefault();
             _filtersCacheActions.AddTemplate(WorkflowSettingsTemplate);
+            _selectedWorkflowSettingsTemplate = null;
+            RaisePropertyChanged(nameof(WorkflowSettingsTemplates));
+            RaisePropertyChanged(nameof(SelectedWorkflowSettingsTemplate));
 
             WorkflowSettingsAttrConf.Clear();
             if (WorkflowSettings.Attributes.TryGetValue("configuration",

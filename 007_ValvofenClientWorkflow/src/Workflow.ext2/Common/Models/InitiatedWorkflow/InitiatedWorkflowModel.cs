@@ -265,6 +265,9 @@ namespace Valvofen.Client.Workflow.Models.InitiatedWorkflow
                 _сhanges.WorkflowTitle = WorkflowTitle;
                 _сhanges.TaskTitle = TaskTitle;
                 _сhanges.TaskDescription = TaskDescription;
+                RaisePropertyChanged(nameof(WorkflowTitle));
+                RaisePropertyChanged(nameof(TaskTitle));
+                RaisePropertyChanged(nameof(TaskDescription));
             }
         }
     }

@@ -77,6 +77,7 @@ namespace Valvofen.Client.Workflow.Models.InitiatedWorkflow
             if (isApply)
                 _current = _edit;
             _edit = null;
+            AllPropertyChanged();
         }
 
         private void AllPropertyChanged()
