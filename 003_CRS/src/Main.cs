@@ -58,7 +58,7 @@ namespace Valvofen.Client.CRS
             ModuleConfChecker.Init(personalSettings);
         }
 
-        public async void Build(IToolbarBuilder builder, ObjectsViewContext context)
+        public void Build(IToolbarBuilder builder, ObjectsViewContext context)
         {
             if (!_licenseChecker.IsLicenseCaptured) return;
             var selectedObjects = context.SelectedObjects.ToList();
@@ -66,7 +66,7 @@ namespace Valvofen.Client.CRS
             if (selectedObject == null || selectedObjects.Count != 1) return;
             if (ModuleConfChecker.Conf.DocumentTypeName.Equals(selectedObject.Type.Name))
             {
-                if (!await CheckThatSourceFileIsPDF(selectedObject)) return;
+                if (!Task.Run(() => CheckThatSourceFileIsPDF(selectedObject)).Result) return;
                 builder.AddSeparatorIfNot();
                 builder.AddButtonItem(MENU_ITEM_EXPORT_COMMENTS_TO_PDF)
                     .WithHeader(Resources.ToolbarItem_ExportCommentsToPDF)
@@ -84,7 +84,7 @@ namespace Valvofen.Client.CRS
             }
         }
 
-        public async void Build(IMenuBuilder builder, ObjectsViewContext context)
+        public void Build(IMenuBuilder builder, ObjectsViewContext context)
         {
             if (!_licenseChecker.IsLicenseCaptured) return;
             var selectedObjects = context.SelectedObjects.ToList();
@@ -92,7 +92,7 @@ namespace Valvofen.Client.CRS
             if (selectedObject == null || selectedObjects.Count != 1) return;
             if (ModuleConfChecker.Conf.DocumentTypeName.Equals(selectedObject.Type.Name))
             {
-                if (!await CheckThatSourceFileIsPDF(selectedObject)) return;
+                if (!Task.Run(() => CheckThatSourceFileIsPDF(selectedObject)).Result) return;
                 builder.AddSeparatorIfNot();
                 builder.AddItem(MENU_ITEM_EXPORT_COMMENTS_TO_PDF)
                     .WithHeader(Resources.ToolbarItem_ExportCommentsToPDF)
@@ -153,9 +153,9 @@ namespace Valvofen.Client.CRS
         {
             /* Check that source file is PDF */
             var sourceDocumentIds = selectedObject.Relations.Where(rw => rw.Type == ObjectRelationType.SourceFiles).Select(rs => rs.TargetId);
-            var sourceDocument = (await new DataObjectLoader(_repository).Load(sourceDocumentIds)).FirstOrDefault();
+            var sourceDocument = (await new DataObjectLoader(_repository).Load(sourceDocumentIds, d => d.State == DataState.Loaded, d => d.State == DataState.Loaded || d.State == DataState.NonExistent)).FirstOrDefault();
             var sourceFile = sourceDocument?.Files.FirstOrDefault();
-            return sourceFile != null && sourceFile.Name.EndsWith(".pdf");
+            return sourceFile != null && sourceFile.Name.EndsWith(".pdf", System.StringComparison.OrdinalIgnoreCase);
         }
     }
 }

@@ -226,6 +226,32 @@ namespace Valvofen.Client.Tests.CRS
         }
 
         [Fact]
+        public async Task UpdateComments_KeepsLinkOfDocumentListedOnlyInFailedRow()
+        {
+            Comment(_docA, _folderA, _issue, "Замечание 1", _open);
+            await Generate();
+            var crsFile = Child(_crs, "CRS-01.xlsx");
+            byte[] edited;
+            using (var book = _host.Workbook(crsFile, "CRS-01.xlsx"))
+            {
+                object[] noGraphics = { "D-2", Guid.NewGuid().ToString(), "Без графики", "Открыто", 2, "" };
+                for (var c = 0; c < 6; c++)
+                    book.Worksheet(1).Cell(6, c + 1).Value = XLCellValue.FromObject(noGraphics[c]);
+                edited = TestHost.ToBytes(book);
+            }
+            var file = crsFile.ActualFileSnapshot.Files.First();
+            _host.Modifier.Edit(crsFile).CreateFileSnapshot("edit").AddOrReplaceFile(file.Name, new MemoryStream(edited), file, DateTime.UtcNow, DateTime.UtcNow, DateTime.UtcNow);
+            _host.Modifier.Apply();
+
+            var service = Update();
+            await Record.ExceptionAsync(() => service.UpdateCommentsAsync(CancellationToken.None, new Progress()));
+            Directory.Delete((string)typeof(UpdateCommentsService).GetField("_tempFolder", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(service), true);
+
+            var links = Fresh(_crs).Relations.Where(r => r.Name == "CRS_Document").Select(r => r.TargetId).ToList();
+            Assert.Equal(new[] { _docA.Id, _docB.Id }.OrderBy(g => g), links.OrderBy(g => g));
+        }
+
+        [Fact]
         public async Task Jobs_RefuseTemplateStartRowOutOfRange()
         {
             _host.Modifier.Edit(_templateObj).SetAttribute("table_start_row", 0L);

@@ -62,7 +62,7 @@ namespace Valvofen.Client.CRS.Services
             var XlsxFileAttr = afile.ActualFileSnapshot.Files.First();
             var xlsxFilePath = Path.Combine(_tempFolder, XlsxFileAttr.Name);
             Directory.CreateDirectory(_tempFolder);
-            var xlsxFileStream = _fileProvider.OpenRead(XlsxFileAttr);
+            using (var xlsxFileStream = _fileProvider.OpenRead(XlsxFileAttr))
             using (var stream = File.Create(xlsxFilePath))
             {
                 token.ThrowIfCancellationRequested();
@@ -111,6 +111,11 @@ namespace Valvofen.Client.CRS.Services
                         if (!documentByPk.TryGetValue(documentPk, out var document))
                         {
                             throw new Exception(Properties.Resources.UpdateComments_Status_DocumentNotFound);
+                        }
+
+                        if (deleteLinks.Remove(document.Id))
+                        {
+                            noDeleteLinks.Add(document.Id);
                         }
 
                         var commentId = (Guid)importManager.GetPrimaryKeyValue("doc_issue",

@@ -83,7 +83,7 @@ namespace Valvofen.Client.CRS.Services
                 token.ThrowIfCancellationRequested();
 
                 Directory.CreateDirectory(_tempFolder);
-                var sourceFileStream = _fileProvider.OpenRead(file);
+                using (var sourceFileStream = _fileProvider.OpenRead(file))
                 using (var fileStream = File.Create(pdfFilePath))
                 {
                     token.ThrowIfCancellationRequested();
