@@ -13,6 +13,7 @@ using Valvofen.Client.MassUploadDownloadDocuments.Enums;
 using Valvofen.Client.MassUploadDownloadDocuments.Models;
 using Valvofen.Client.MassUploadDownloadDocuments.Models.Attributes;
 using Valvofen.Client.MassUploadDownloadDocuments.Services;
+using Valvofen.Client.MassUploadDownloadDocuments.ViewModels;
 using Xunit;
 using HostType = PilotHost.TypeInfo;
 
@@ -44,7 +45,8 @@ namespace Valvofen.Client.Tests.Mass
             _doc = r.AddType(ModuleConfChecker.Conf.DocumentTypeName, S("code", "Код"), S("name", "Наименование"),
                 new AttributeInfo("state", AttributeType.UserState, "Состояние", machine.Id.ToString()),
                 new AttributeInfo("stage", AttributeType.String, "Стадия", "<Attr DefaultItemIndex=\"2\"><Item>П</Item><Item>Р</Item></Attr>"),
-                new AttributeInfo("format", AttributeType.String, "Формат", "<Attr><Item>A1</Item><Item>A3</Item></Attr>")); // без значения по умолчанию
+                new AttributeInfo("format", AttributeType.String, "Формат", "<Attr><Item>A1</Item><Item>A3</Item></Attr>"), // без значения по умолчанию
+                new AttributeInfo("mark", AttributeType.ElementBook, "Марка"), new AttributeInfo("mass", AttributeType.Decimal, "Масса"));
             _doc.IsMountable = true;
             _folder = r.AddType("folder", S("name", "Имя"));
             _folder.ChildTypes.Add(_doc.Id);
@@ -87,7 +89,7 @@ namespace Valvofen.Client.Tests.Mass
                         ws.Cell(i + 3, c + 1).Value = rows[i][c];
                         if (macros[c] == "$$Files")
                             foreach (var name in rows[i][c].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-                                File.WriteAllText(Path.Combine(_dir, name), name);
+                                File.WriteAllText(Path.Combine(_dir, name.Trim()), name);
                     }
                 }
                 var path = Path.Combine(_dir, "macros.xlsx");
@@ -156,6 +158,17 @@ namespace Valvofen.Client.Tests.Mass
             Assert.DoesNotContain(_host.Repository.Objects, o => "D-11".Equals(o.Attributes.TryGetValue("code", out var c) ? c : null));
         }
 
+        [Fact]
+        public async Task MassUpload_FilesCellWithSpacesAndTrailingSeparator()
+        {
+            var path = Workbook(new[] { "$document.code!", "$document.parent_id", "$$Files" }, new[] { "D-12", _folderObj.Id.ToString(), "y.pdf; y.dwg;" });
+
+            await UploadService(path).MassDocumentUploadAsync(CancellationToken.None, new Progress());
+
+            Assert.Equal(new[] { "Документ создан." }, Statuses(path));
+            Assert.Equal(new[] { "y.dwg", "y.pdf" }, Children(Child(_folderObj, "code", "D-12")).Select(f => f.DisplayName).OrderBy(n => n));
+        }
+
         private DataObject AddDoc(string code, UserState state, string stage = "Р") =>
             _host.Add(_folderObj.Id, _doc, new { code, name = "Документ " + code, state = state.Id, stage, format = "A3" });
 
@@ -218,6 +231,45 @@ namespace Valvofen.Client.Tests.Mass
         }
 
         [Fact]
+        public async Task MassDownload_EmptyElementBookValue_IsExportedAndFilteredAsEmpty()
+        {
+            var d1 = _host.Add(_folderObj.Id, _doc, new { code = "D-1", stage = "Р", mark = new string[0] });
+            var filterService = new FilterService(_host.DialogService, _host.Repository, _host.Modifier, _host.FileProvider);
+            var filter = new FilterModel(filterService, _project) { IsFilesFromFilesTab = false, XlsxFilePath = Path.Combine(_dir, "download.xlsx") };
+            foreach (var name in new[] { "code", "mark" })
+                filter.Columns.Add(_doc, _doc.Attributes.Single(a => a.Name == name));
+            filter.Columns[0].SelectedSortDirection = SortDirections.Ascending;
+
+            await new MassDocumentDownloadService(filterService, Fresh(_projectObj), filter).MassDocumentDownloadAsync(CancellationToken.None, new Progress());
+
+            using (var wb = new XLWorkbook(filter.XlsxFilePath))
+                Assert.Equal(new[] { "D-0", "D-1", "" }, Enumerable.Range(3, 3).Select(r => wb.Worksheets.First().Cell(r, 1).GetString()));
+            var mark = (AttributeReferenceBookModel)filter.AttributesByType[_doc.Name].Single(a => a.Attribute.Name == "mark");
+            mark.Value = _existing;
+            Assert.False(mark.BeFiltered(Fresh(d1)));
+        }
+
+        [Fact]
+        public void OrgUnitFilter_ShowsNoOldPersonWhenCleared_AndAVacantUnitByTitle()
+        {
+            var r = _host.Repository;
+            r.OrganisationUnits.Add(new OrganisationUnit { Id = 2, Title = "Вакансия" });
+            var model = new AttributeOrgUnitModel(null, new AttributeInfo("author", AttributeType.OrgUnit), r) { Value = r.GetOrganisationUnit(1) };
+            model.Value = null;
+            Assert.Equal("", model.DisplayValue);
+            model.Value = r.GetOrganisationUnit(2);
+            Assert.EndsWith("(Вакансия)", model.DisplayValue);
+        }
+
+        [Fact]
+        public void FilterWindow_SelectAllAttributesIsDisabledWithoutAType()
+        {
+            var viewModel = new FilterViewModel(new FilterService(_host.DialogService, _host.Repository, _host.Modifier, _host.FileProvider), _projectObj);
+            viewModel.SelectedType = null;
+            Assert.False(viewModel.SelectAllTypeAttributesCommand.CanExecute());
+        }
+
+        [Fact]
         public async Task FilterTemplate_IsSavedLoadedAndRemoved()
         {
             var filterService = new FilterService(_host.DialogService, _host.Repository, _host.Modifier, _host.FileProvider);
@@ -229,8 +281,10 @@ namespace Valvofen.Client.Tests.Mass
             var template = (await filterService.LoadTemplates(_project.Name)).Single();
             Assert.Equal("Мой шаблон", template.Name);
             var loaded = Filter(filterService, "*", null);
-            loaded.LoadFromTemplate(template);
             var attributes = loaded.AttributesByType[_doc.Name];
+            ((AttributeDecimalModel)attributes.Single(a => a.Attribute.Name == "mass")).Value = 5m; // в шаблоне значения нет
+            loaded.LoadFromTemplate(template);
+            Assert.Null(((AttributeDecimalModel)attributes.Single(a => a.Attribute.Name == "mass")).Value);
             Assert.Equal("D-*", ((AttributeStringModel)attributes.Single(a => a.Attribute.Name == "code")).Value);
             Assert.Equal(_approved.Id, ((AttributeUserStateModel)attributes.Single(a => a.Attribute.Name == "state")).Value.Id);
             Assert.Equal("Р", ((AttributeComboBoxModel)attributes.Single(a => a.Attribute.Name == "stage")).Value);

@@ -36,7 +36,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Models
 
         public bool Equals(TemplateModel other)
         {
-            return other != null && Name.Equals(other.Name);
+            return other != null && string.Equals(Name, other.Name);
         }
 
         public override bool Equals(object obj) => obj != null && Equals(obj as TemplateModel);

@@ -284,9 +284,10 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                     {
                         await Task.Delay(500);
                         timeout -= 500;
-                        var printServer = new LocalPrintServer();
+                        using var printServer = new LocalPrintServer();
+                        using var printQueues = printServer.GetPrintQueues();
                         var printerName = "Pilot XPS"; // захват переменной уносит лямбду с PrintQueue из общего класса <>c (Mono без System.Printing)
-                        var printer = printServer.GetPrintQueues().FirstOrDefault(f => f.Name.Equals(printerName));
+                        var printer = printQueues.FirstOrDefault(f => f.Name.Equals(printerName));
                         isBusy = printer?.IsBusy;
                     } while (timeout > 0 & isBusy is true);
                 }

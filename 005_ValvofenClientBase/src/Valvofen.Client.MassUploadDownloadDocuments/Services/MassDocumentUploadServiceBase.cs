@@ -112,7 +112,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                 var filesList = new string[0];
                 if (!string.IsNullOrWhiteSpace(filesName))
                 {
-                    filesList = filesName.Split(';');
+                    filesList = filesName.Split(';').Select(f => f.Trim()).Where(f => f.Length > 0).ToArray();
                 }
 
                 var uniqueFileNames = new HashSet<string>();
@@ -292,7 +292,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                 else
                 {
                     fileDataObject = CreateNewFileObject(projectFolder.Id, fileInfo);
-                    projectFolderFilesDictionary.Add(fileInfo.Name, fileDataObject);
+                    projectFolderFilesDictionary.Add(fileInfo.Name.ToLower(), fileDataObject);
                 }
             }
         }
@@ -379,7 +379,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                 else
                 {
                     fileDataObject = CreateNewFileObject(SelectedProject.Id, fileInfo);
-                    projectFilesDictionary.Add(fileInfo.Name, fileDataObject);
+                    projectFilesDictionary.Add(fileInfo.Name.ToLower(), fileDataObject);
                 }
             }
         }

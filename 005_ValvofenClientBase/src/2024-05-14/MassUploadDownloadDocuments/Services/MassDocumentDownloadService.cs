@@ -126,7 +126,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
             columnRowCounter++;
             foreach (var attributes in sortList)
             {
-                var statusText = $"Запись {columnRowCounter++}/{listToWriteInExcel.Count}";
+                var statusText = $"Запись {columnRowCounter++ - 1}/{listToWriteInExcel.Count}";
                 progress.Report(new ProgressReportArgs { Text = statusText });
                 token.ThrowIfCancellationRequested();
 
@@ -163,7 +163,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                     token.ThrowIfCancellationRequested();
                 }
 
-                progress.Report(new ProgressReportArgs { Value = columnRowCounter });
+                progress.Report(new ProgressReportArgs { Value = columnRowCounter - 1 });
             }
 
             progress.Report(new ProgressReportArgs { IsIndeterminate = true, Text = $"Сохранение Excel..." });
@@ -201,7 +201,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                 return;
             }
 
-            var lowList = await objectLoader.Load(current.Children, f => !TypeInfo.IgnoreTypes.Contains(current.Type.Name));
+            var lowList = await objectLoader.Load(current.Children, f => !TypeInfo.IgnoreTypes.Contains(f.Type.Name));
             foreach (var child in lowList)
             {
                 token.ThrowIfCancellationRequested();
@@ -321,7 +321,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                 return sb.ToString();
             }
 
-            return _elementBookCache.TryGetValue(rbiGuids[0], out var value) ? value : null;
+            return rbiGuids.Length == 1 && _elementBookCache.TryGetValue(rbiGuids[0], out var value) ? value : null;
         }
 
         private string GetOrgUnitValue(object attributeValue)
@@ -397,7 +397,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                 IEnumerable<IFile> allFiles = filesTabRecords.SelectMany(fts => fts.ActualFileSnapshot.Files);
                 if (_filterModel.IsFilesTabPdfOnly)
                 {
-                    allFiles = allFiles.Where(ftsw => ftsw.Name.EndsWith(".pdf"));
+                    allFiles = allFiles.Where(ftsw => ftsw.Name.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase));
                 }
                 filesTab = allFiles
                     .Distinct(equalityComparer)
@@ -483,11 +483,18 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
             var directoryRow = Path.Combine(directoryName, rootFolderName, $"R-{rowNumber}");
             Directory.CreateDirectory(directoryRow);
             var stringBuilder = new StringBuilder();
+            var writtenPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var file in files)
             {
                 var filePath = Path.Combine(directoryRow, Path.GetFileName(file.Name));
+                // другой файл с тем же именем - в подпапку с номером, чтобы не затереть первый
+                for (var copy = 2; !writtenPaths.Add(filePath); copy++)
+                {
+                    filePath = Path.Combine(directoryRow, copy.ToString(), Path.GetFileName(file.Name));
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 progress.Report(new ProgressReportArgs { Text = $"{statusText}; запись файла: \"{file.Name}\"" });
-                var openRead = _fileProvider.OpenRead(file);
+                using var openRead = _fileProvider.OpenRead(file);
                 token.ThrowIfCancellationRequested();
                 using (var fileStream = File.Create(filePath))
                 {

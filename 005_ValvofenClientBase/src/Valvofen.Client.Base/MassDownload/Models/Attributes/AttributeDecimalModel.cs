@@ -49,6 +49,8 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Models.Attributes
         {
             if (decimal.TryParse(value, out var newValue))
                 Value = newValue;
+            else
+                Value = null;
         }
     }
 }

@@ -48,6 +48,8 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Models.Attributes
         {
             if (long.TryParse(value, out var newValue))
                 Value = newValue;
+            else
+                Value = null;
         }
     }
 }

@@ -26,9 +26,9 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Models.Attributes
             }
         }
         
-        public string DisplayValue => _organisationUnit == null && _person == null
+        public string DisplayValue => _organisationUnit == null
             ? string.Empty
-            : $@"{(string.IsNullOrWhiteSpace(_person.DisplayName) ? _person.ActualName : _person.DisplayName)} " +
+            : $@"{(string.IsNullOrWhiteSpace(_person?.DisplayName) ? _person?.ActualName : _person.DisplayName)} " +
               $@"({_organisationUnit?.Title})";
 
         public AttributeOrgUnitModel(TypeInfo typeInfo, IAttribute attribute, IObjectsRepository objectsRepository)
@@ -60,6 +60,8 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Models.Attributes
         {
             if (int.TryParse(value, out var newValue))
                 Value = _objectsRepository.GetOrganisationUnit(newValue);
+            else
+                Value = null;
         }
     }
 }

@@ -60,7 +60,10 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Models.Attributes
         public void SetJsonValue(string value)
         {
             if (value == null)
+            {
+                Value = null;
                 return;
+            }
             
             var findValue = Values.FirstOrDefault(us => us.Name.Equals(value));
 

@@ -251,7 +251,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.ViewModels
                         _filterModel.Columns.Add(SelectedType.Type, attributeModel);
                     }
                 },
-                () => IsNotRunning && SelectedType.AvailableAsColumns);
+                () => IsNotRunning && SelectedType?.AvailableAsColumns == true);
 
             SelectXlsxFilePathCommand = new DelegateCommand(() =>
                 {
@@ -281,7 +281,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.ViewModels
 
             SaveTemplateCommand = new DelegateCommand(() =>
             {
-                var existingTemplate = Templates.FirstOrDefault(t => t.Name.Equals(TemplateName));
+                var existingTemplate = Templates.FirstOrDefault(t => string.Equals(t.Name, TemplateName));
 
                 if (existingTemplate != null)
                 {
@@ -324,7 +324,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.ViewModels
 
         private async void DownloadCommandExecuteMethod()
         {
-            if (!IsNotRunning && !CancellationTokenSource.IsCancellationRequested)
+            if (!IsNotRunning)
             {
                 CancellationTokenSource.Cancel();
                 return;
