@@ -73,7 +73,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments
             ModuleConfChecker.Init(personalSettings);
         }
 
-        public async void Build(IToolbarBuilder builder, ObjectsViewContext context)
+        public void Build(IToolbarBuilder builder, ObjectsViewContext context)
         {
             if (!_licenseChecker.IsLicenseCaptured)
             {
@@ -84,7 +84,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments
             var selectedObject = selectedObjects.FirstOrDefault();
 
             if (selectedObjects.Count != 1 ||
-                !await ChecksContextForProjectExistence(selectedObject))
+                !Task.Run(() => ChecksContextForProjectExistence(selectedObject)).Result)
             {
                 return;
             }
@@ -107,7 +107,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments
                    .WithIcon(Properties.Resources.Icon_MassDocumentDownload);
         }
 
-        public async void Build(IMenuBuilder builder, ObjectsViewContext context)
+        public void Build(IMenuBuilder builder, ObjectsViewContext context)
         {
             if (!_licenseChecker.IsLicenseCaptured)
             {
@@ -118,7 +118,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments
             var selectedObject = selectedObjects.FirstOrDefault();
 
             if (selectedObjects.Count != 1 ||
-                !await ChecksContextForProjectExistence(selectedObject))
+                !Task.Run(() => ChecksContextForProjectExistence(selectedObject)).Result)
             {
                 return;
             }
