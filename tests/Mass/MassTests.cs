@@ -247,6 +247,7 @@ namespace Valvofen.Client.Tests.Mass
             var mark = (AttributeReferenceBookModel)filter.AttributesByType[_doc.Name].Single(a => a.Attribute.Name == "mark");
             mark.Value = _existing;
             Assert.False(mark.BeFiltered(Fresh(d1)));
+            Assert.True(mark.BeFiltered(_host.Add(_folderObj.Id, _doc, new { mark = new[] { d1.Id.ToString(), _existing.Id.ToString() } })));
         }
 
         [Fact]
@@ -259,6 +260,8 @@ namespace Valvofen.Client.Tests.Mass
             Assert.Equal("", model.DisplayValue);
             model.Value = r.GetOrganisationUnit(2);
             Assert.EndsWith("(Вакансия)", model.DisplayValue);
+            model.Value = r.GetOrganisationUnit(1);
+            Assert.True(model.BeFiltered(_host.Add(_folderObj.Id, _doc, new { author = new[] { 2, 1 } }))); // любое из нескольких значений
         }
 
         [Fact]

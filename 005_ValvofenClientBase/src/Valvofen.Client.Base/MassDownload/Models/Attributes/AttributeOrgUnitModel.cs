@@ -47,7 +47,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Models.Attributes
                 return false;
 
             if (value is int[] dValue)
-                return _organisationUnit.Id.Equals(dValue.FirstOrDefault());
+                return dValue.Contains(_organisationUnit.Id);
 
             return false;
         }

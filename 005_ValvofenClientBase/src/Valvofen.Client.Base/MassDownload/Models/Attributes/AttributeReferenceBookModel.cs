@@ -36,7 +36,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Models.Attributes
                 return true;
 
             if (dataObject.Attributes.TryGetValue(Attribute.Name, out var value))
-                return ((string[]) value).Length > 0 && _value.Id.Equals(Guid.Parse(((string[]) value)[0]));
+                return ((string[]) value).Any(v => _value.Id.Equals(Guid.Parse(v)));
 
             return false;
         }
