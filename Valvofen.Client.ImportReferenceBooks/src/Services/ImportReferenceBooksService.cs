@@ -81,7 +81,7 @@ namespace Valvofen.Client.ImportReferenceBooks.Services
                 progress.Report(new ProgressReportArgs { Text = "Получение существующих элементов справочника" });
 
                 var documents = await objectLoader.Load(_selectedReferenceBookFolder.Children,
-                    ks => ks.Type.Id == _selectedType.Id);
+                    document => document.Type.Id == _selectedType.Id);
 
                 token.ThrowIfCancellationRequested();
 
@@ -90,7 +90,7 @@ namespace Valvofen.Client.ImportReferenceBooks.Services
                 IDictionary<object, IDataObject> documentByKey;
                 try
                 {
-                    documentByKey = documents.ToDictionary(ks => excelImportManager.GetPrimaryKeyValue(ks));
+                    documentByKey = documents.ToDictionary(document => excelImportManager.GetPrimaryKeyValue(document));
                 }
                 catch (ArgumentException)
                 {
