@@ -134,7 +134,7 @@ namespace Valvofen.Client.ImportReferenceBooks.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Импортировать макросы.
+        ///   Ищет локализованную строку, похожую на Экспортировать справочник.
         /// </summary>
         public static string MenuItem_ExportReferenceBooks {
             get {
