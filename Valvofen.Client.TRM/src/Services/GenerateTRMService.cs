@@ -185,12 +185,12 @@ namespace Valvofen.Client.TRM.Services
 
                                 if (rObjectById.TryGetValue(relation.TargetId, out var relObj))
                                 {
-                                    IEnumerable<IFile> files_ = relObj.ActualFileSnapshot.Files;
+                                    IEnumerable<IFile> relationFiles = relObj.ActualFileSnapshot.Files;
                                     if (_model.IsPdfDocumentLinkFiles)
                                     {
-                                        files_ = files_.Where(w => w.Name.EndsWith(PDF_EXTENSION, StringComparison.OrdinalIgnoreCase));
+                                        relationFiles = relationFiles.Where(w => w.Name.EndsWith(PDF_EXTENSION, StringComparison.OrdinalIgnoreCase));
                                     }
-                                    files.AddRange(files_);
+                                    files.AddRange(relationFiles);
                                 }
                             }
                         }
@@ -436,7 +436,7 @@ namespace Valvofen.Client.TRM.Services
             IEnumerable<IFile> forValidate,
             CancellationToken token)
         {
-            var fte = new List<IFile>();
+            var validFiles = new List<IFile>();
             var localCheck = new Dictionary<string, string>();
             var localCheckAddFile = new HashSet<string>();
 
@@ -476,10 +476,10 @@ namespace Valvofen.Client.TRM.Services
 
                 // Ведение списка файлов
                 globalCheck[file.Name] = document;
-                if (localCheckAddFile.Add(file.Name)) fte.Add(file);
+                if (localCheckAddFile.Add(file.Name)) validFiles.Add(file);
             }
 
-            return fte;
+            return validFiles;
         }
 
         private void UpdateLinkFile(IDataObject dataObject, string filePath)
@@ -500,12 +500,12 @@ namespace Valvofen.Client.TRM.Services
             }
             else
             {
-                var zipFileName = Path.GetFileName(filePath);
-                var iFileType = _repository.GetType("File");
-                _modifier.Create(_selectedTRM, iFileType)
-                         .SetAttribute("$Title", zipFileName)
+                var fileName = Path.GetFileName(filePath);
+                var fileType = _repository.GetType("File");
+                _modifier.Create(_selectedTRM, fileType)
+                         .SetAttribute("$Title", fileName)
                          .AddFile(
-                             zipFileName,
+                             fileName,
                              File.OpenRead(filePath),
                              now,
                              now,
