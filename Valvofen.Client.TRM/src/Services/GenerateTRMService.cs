@@ -343,9 +343,8 @@ namespace Valvofen.Client.TRM.Services
                                 token.ThrowIfCancellationRequested();
                                 progress.Report(new ProgressReportArgs { Text = $"Запись {progressValue}/{dataList.Count}; Макрос: {mi.Macro}" });
                                 if (!attributeValues.TryGetValue(mi.Macro, out var value)) value = string.Empty;
-                                var xlCellValue = XLCellValue.FromObject(value);
                                 row.Cell(col)
-                                   .SetValue(xlCellValue)
+                                   .SetValue(XLCellValue.FromObject(value))
                                    .Style = xlStyleByColumnIndex[col];
                                 col++;
                             }
