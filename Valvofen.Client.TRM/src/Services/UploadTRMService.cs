@@ -338,10 +338,10 @@ namespace Valvofen.Client.TRM.Services
         {
             IDictionary<string, ExcelImportValue> result = new Dictionary<string, ExcelImportValue>();
             progress.Report(new ProgressReportArgs { Text = "Получение шаблона" });
-            var templateFileInfo = await _excelTemplateManager.FindAndGet("Generate TRM Template");
+            var templateFileInfo = await _excelTemplateManager.FindAndGet(GenerateTRMService.EXCEL_TEMPLATE_NAME);
             token.ThrowIfCancellationRequested();
 
-            var tableStartRow = 11;
+            var tableStartRow = GenerateTRMService.EXCEL_TABLE_START_ROW;
 
             if (templateFileInfo.Template.Attributes.TryGetValue("table_start_row", out var value))
             {
