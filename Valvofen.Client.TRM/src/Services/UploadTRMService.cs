@@ -140,12 +140,12 @@ namespace Valvofen.Client.TRM.Services
                 {
                     var xlWorksheet = xlWorkbook.Worksheets.First();
 
-                    var defaultTrmDataObject = await TemplateProcessing(excelImportManager, xlWorksheet, token, progress);
-                    if (defaultTrmDataObject.Item2.Count > 0)
+                    var templateResult = await TemplateProcessing(excelImportManager, xlWorksheet, token, progress);
+                    if (templateResult.Item2.Count > 0)
                     {
                         progress.Report(new ProgressReportArgs { Text = "Обновление атрибутов TRM" });
                         var trmBuilder = _modifier.Edit(_selectedTRM);
-                        foreach (var item in defaultTrmDataObject.Item2)
+                        foreach (var item in templateResult.Item2)
                         {
                             if (!MacroManager.IsReservedAttribute(item.Key))
                             {
@@ -159,7 +159,7 @@ namespace Valvofen.Client.TRM.Services
                     var relativePathIndex = excelImportManager.GetMacroOrderIndex(Constants.MacroFileName) + 1;
                     lastRowUsedNumber = xlWorksheet.LastRowUsed().RowNumber();
 
-                    for (var numRow = defaultTrmDataObject.Item1; numRow <= lastRowUsedNumber; numRow++)
+                    for (var numRow = templateResult.Item1; numRow <= lastRowUsedNumber; numRow++)
                     {
                         token.ThrowIfCancellationRequested();
 
@@ -333,7 +333,7 @@ namespace Valvofen.Client.TRM.Services
             return importManager.CreateDocumentDictionary(projectDocuments, CancellationToken.None);
         }
 
-        private async Task<Tuple<int, IDictionary<string, ExcelImportValue>>> TemplateProcessing(ExcelImportManager excelImportManager, IXLWorksheet jobWorksheet,
+        private async Task<Tuple<int, IDictionary<string, ExcelImportValue>>> TemplateProcessing(ExcelImportManager excelImportManager, IXLWorksheet trmWorksheet,
             CancellationToken token, IProgress<ProgressReportArgs> progress)
         {
             IDictionary<string, ExcelImportValue> result = new Dictionary<string, ExcelImportValue>();
@@ -373,7 +373,7 @@ namespace Valvofen.Client.TRM.Services
                     }
 
                     progress.Report(new ProgressReportArgs { Text = "Извлечение данных (шапка)" });
-                    if ((await excelImportManager.ExtractDataFromExcelWorksheet(jobWorksheet, token, true))
+                    if ((await excelImportManager.ExtractDataFromExcelWorksheet(trmWorksheet, token, true))
                         .TryGetValue("valvofen_document_trm", out var values))
                     {
                         result = values;
