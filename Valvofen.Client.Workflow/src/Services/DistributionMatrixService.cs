@@ -116,7 +116,7 @@ namespace Valvofen.Client.Workflow.Services
         /// <summary>
         /// Изменить заголовок и описание задачи
         /// </summary>
-        public void ChangeTask(IDataObject task, InitiatedWorkflowСhangesModel changes)
+        public void ChangeTask(IDataObject task, InitiatedWorkflowChangesModel changes)
         {
             _objectModifier.Edit(task)
                 .SetAttribute(AttributeNames.TITLE, changes.TaskTitle)
@@ -127,7 +127,7 @@ namespace Valvofen.Client.Workflow.Services
         /// <summary>
         /// Изменить заголовок процесса
         /// </summary>
-        public void ChangeWorkflow(IDataObject workflow, InitiatedWorkflowСhangesModel changes)
+        public void ChangeWorkflow(IDataObject workflow, InitiatedWorkflowChangesModel changes)
         {
             _objectModifier.Edit(workflow).SetAttribute(AttributeNames.TITLE, changes.WorkflowTitle);
             _objectModifier.Apply();

@@ -14,7 +14,7 @@ namespace Valvofen.Client.Workflow.Models.InitiatedWorkflow
     public class InitiatedWorkflowModel : BindableBase
     {
         private readonly DistributionMatrixService _service;
-        private readonly InitiatedWorkflowСhangesModel _сhanges;
+        private readonly InitiatedWorkflowChangesModel _changes;
         private readonly IDataObject _task;
 
         private string _taskDescription;
@@ -44,13 +44,13 @@ namespace Valvofen.Client.Workflow.Models.InitiatedWorkflow
         /// </summary>
         public string WorkflowTitle
         {
-            get => _isEdit ? _сhanges.WorkflowTitle : _workflowTitle;
+            get => _isEdit ? _changes.WorkflowTitle : _workflowTitle;
             set
             {
                 if (Workflow == null) return;
 
                 if (_isEdit)
-                    _сhanges.WorkflowTitle = value;
+                    _changes.WorkflowTitle = value;
                 else
                     _workflowTitle = value;
                 RaisePropertyChanged(nameof(WorkflowTitle));
@@ -67,11 +67,11 @@ namespace Valvofen.Client.Workflow.Models.InitiatedWorkflow
         /// </summary>
         public string TaskTitle
         {
-            get => _isEdit ? _сhanges.TaskTitle : _taskTitle;
+            get => _isEdit ? _changes.TaskTitle : _taskTitle;
             set
             {
                 if (_isEdit)
-                    _сhanges.TaskTitle = value;
+                    _changes.TaskTitle = value;
                 else
                     _taskTitle = value;
                 RaisePropertyChanged(nameof(TaskTitle));
@@ -83,11 +83,11 @@ namespace Valvofen.Client.Workflow.Models.InitiatedWorkflow
         /// </summary>
         public string TaskDescription
         {
-            get => _isEdit ? _сhanges.TaskDescription : _taskDescription;
+            get => _isEdit ? _changes.TaskDescription : _taskDescription;
             set
             {
                 if (_isEdit)
-                    _сhanges.TaskDescription = value;
+                    _changes.TaskDescription = value;
                 else
                     _taskDescription = value;
                 RaisePropertyChanged(nameof(TaskDescription));
@@ -219,7 +219,7 @@ namespace Valvofen.Client.Workflow.Models.InitiatedWorkflow
             if (_task.Attributes.TryGetValue("dateOfCompletion", out var dateOfCompletion))
                 TaskDateOfCompletion = (DateTime) dateOfCompletion;
             
-            _сhanges = new InitiatedWorkflowСhangesModel(this);
+            _changes = new InitiatedWorkflowChangesModel(this);
         }
 
         /// <summary>
@@ -250,21 +250,21 @@ namespace Valvofen.Client.Workflow.Models.InitiatedWorkflow
             _isEdit = false;
             if (save)
             {
-                if (TaskTitle != _сhanges.TaskTitle || TaskDescription != _сhanges.TaskDescription)
-                    _service.ChangeTask(_task, _сhanges);
+                if (TaskTitle != _changes.TaskTitle || TaskDescription != _changes.TaskDescription)
+                    _service.ChangeTask(_task, _changes);
 
-                if (WorkflowTitle != _сhanges.WorkflowTitle)
-                    _service.ChangeWorkflow(Workflow, _сhanges);
+                if (WorkflowTitle != _changes.WorkflowTitle)
+                    _service.ChangeWorkflow(Workflow, _changes);
                 
-                WorkflowTitle = _сhanges.WorkflowTitle;
-                TaskTitle = _сhanges.TaskTitle;
-                TaskDescription = _сhanges.TaskDescription;
+                WorkflowTitle = _changes.WorkflowTitle;
+                TaskTitle = _changes.TaskTitle;
+                TaskDescription = _changes.TaskDescription;
             }
             else
             {
-                _сhanges.WorkflowTitle = WorkflowTitle;
-                _сhanges.TaskTitle = TaskTitle;
-                _сhanges.TaskDescription = TaskDescription;
+                _changes.WorkflowTitle = WorkflowTitle;
+                _changes.TaskTitle = TaskTitle;
+                _changes.TaskDescription = TaskDescription;
                 RaisePropertyChanged(nameof(WorkflowTitle));
                 RaisePropertyChanged(nameof(TaskTitle));
                 RaisePropertyChanged(nameof(TaskDescription));

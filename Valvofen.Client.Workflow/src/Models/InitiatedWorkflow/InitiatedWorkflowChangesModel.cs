@@ -3,7 +3,7 @@ namespace Valvofen.Client.Workflow.Models.InitiatedWorkflow
     /// <summary>
     /// Класс данных для промежуточного сохранения изменений
     /// </summary>
-    public class InitiatedWorkflowСhangesModel
+    public class InitiatedWorkflowChangesModel
     {
         /// <summary>
         /// Наименование обзорного листа
@@ -21,10 +21,10 @@ namespace Valvofen.Client.Workflow.Models.InitiatedWorkflow
         public string TaskDescription { get; set; }
 
         /// <summary>
-        /// Конструктор класса <see cref="InitiatedWorkflowСhangesModel"/>
+        /// Конструктор класса <see cref="InitiatedWorkflowChangesModel"/>
         /// </summary>
         /// <param name="workflowModel">Данные об экземпляре обзорного листа</param>
-        public InitiatedWorkflowСhangesModel(InitiatedWorkflowModel workflowModel)
+        public InitiatedWorkflowChangesModel(InitiatedWorkflowModel workflowModel)
         {
             WorkflowTitle = workflowModel.WorkflowTitle;
             TaskTitle = workflowModel.TaskTitle;
