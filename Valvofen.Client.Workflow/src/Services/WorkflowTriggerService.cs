@@ -111,9 +111,7 @@ namespace Valvofen.Client.Workflow.Services
             var ids = await loader.Search(builder);
 
             var dataObjectLoader = new DataObjectLoader(ObjectsRepository);
-            var list = await dataObjectLoader.Load(ids, f => f.ObjectStateInfo.State == ObjectState.Alive || f.ObjectStateInfo.State == ObjectState.Frozen);
-
-            return list;
+            return await dataObjectLoader.Load(ids, f => f.ObjectStateInfo.State == ObjectState.Alive || f.ObjectStateInfo.State == ObjectState.Frozen);
         }
 
         public void CreateWorkflowFromTemplate(IDataObject eventObject, Guid templateId, ITaskTemplateItem template)
