@@ -87,13 +87,13 @@ namespace Valvofen.Client.Workflow.ViewModels.WorkflowTrigger
         {
             Service = service;
             ShowMode = showMode;
-            var typeAttributeNames = service.ObjectsRepository.GetType("valvofen_workflow_trigger").Attributes
+            var attributeByName = service.ObjectsRepository.GetType("valvofen_workflow_trigger").Attributes
                 .ToDictionary(ks => ks.Name);
 
-            NameTitle = typeAttributeNames["name"].Title;
-            EventsTitle = typeAttributeNames["events"].Title;
-            TypeTitle = typeAttributeNames["type"].Title;
-            TemplateTitle = typeAttributeNames["template"].Title;
+            NameTitle = attributeByName["name"].Title;
+            EventsTitle = attributeByName["events"].Title;
+            TypeTitle = attributeByName["type"].Title;
+            TemplateTitle = attributeByName["template"].Title;
 
             Model = showMode switch
             {
