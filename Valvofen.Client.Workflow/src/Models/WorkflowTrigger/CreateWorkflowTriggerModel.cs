@@ -20,7 +20,7 @@ namespace Valvofen.Client.Workflow.Models.WorkflowTrigger
         public override Guid? Id { get; }
         
         /// <summary>
-        /// Конструктор класса <see cref="WorkflowTriggerModel"/>
+        /// Конструктор класса <see cref="CreateWorkflowTriggerModel"/>
         /// </summary>
         /// <param name="service"><see cref="WorkflowTriggerService"/></param>
         /// <param name="templateFolder">Папка для хранения данных</param>

@@ -21,7 +21,7 @@ namespace Valvofen.Client.Workflow.Models.WorkflowTrigger
         public override Guid? Id => WorkflowSettings.Id;
         
         /// <summary>
-        /// Конструктор класса <see cref="WorkflowTriggerModel"/>
+        /// Конструктор класса <see cref="EditWorkflowTriggerModel"/>
         /// </summary>
         /// <param name="service"><see cref="WorkflowTriggerService"/></param>
         /// <param name="workflowSettings">Вариант обзорного листа</param>
