@@ -141,7 +141,7 @@ namespace Valvofen.Client.CRS.Services
                         // Перевод координат из системы координат объекта annotationRect в систему координат страницы gfx
                         annotationRect = gfx.Transformer.WorldToDefaultPage(annotationRect);
 
-                        var isIssue = "doc_remark".Equals(comment.Type.Name);
+                        var isRemark = "doc_remark".Equals(comment.Type.Name);
 
                         token.ThrowIfCancellationRequested();
                         if ("RedPencil".Equals(annotationContainer.Kind)) // Графический комментарий
@@ -176,7 +176,7 @@ namespace Valvofen.Client.CRS.Services
                                 Contents = comment.DisplayName
                             };
 
-                            if (!isIssue)
+                            if (!isRemark)
                             {
                                 var organisationUnit = _repository.GetOrganisationUnit(((int[])comment.Attributes["executor"])[0]);
                                 var person = _repository.GetPerson(organisationUnit.Person());
@@ -189,8 +189,8 @@ namespace Valvofen.Client.CRS.Services
                             }
 
                             pdfAnnotation.Rectangle = new PdfRectangle(annotationRect);
-                            pdfAnnotation.Icon = isIssue ? PdfTextAnnotationIcon.Note : PdfTextAnnotationIcon.Comment;
-                            pdfAnnotation.Color = isIssue ? redColor : greenColor;
+                            pdfAnnotation.Icon = isRemark ? PdfTextAnnotationIcon.Note : PdfTextAnnotationIcon.Comment;
+                            pdfAnnotation.Color = isRemark ? redColor : greenColor;
                             pdfAnnotation.Elements.SetDateTime("/M", timeZone.ToLocalTime(comment.Created));
                             pdfPage.Annotations.Add(pdfAnnotation);
                         }
