@@ -108,8 +108,8 @@ namespace Valvofen.Client.CRS.Services
 
                     var serializer = new XmlSerializer(typeof(AnnotationXml));
 
-                    var redColor = XColor.FromArgb(139, 94, 179, 255);
-                    var greenColor = XColor.FromArgb(37, 255, 249, 186);
+                    var remarkColor = XColor.FromArgb(139, 94, 179, 255);
+                    var issueColor = XColor.FromArgb(37, 255, 249, 186);
 
                     var xGraphics = new Dictionary<int, XGraphics>();
                     var timeZone = TimeZone.CurrentTimeZone;
@@ -190,7 +190,7 @@ namespace Valvofen.Client.CRS.Services
 
                             pdfAnnotation.Rectangle = new PdfRectangle(annotationRect);
                             pdfAnnotation.Icon = isRemark ? PdfTextAnnotationIcon.Note : PdfTextAnnotationIcon.Comment;
-                            pdfAnnotation.Color = isRemark ? redColor : greenColor;
+                            pdfAnnotation.Color = isRemark ? remarkColor : issueColor;
                             pdfAnnotation.Elements.SetDateTime("/M", timeZone.ToLocalTime(comment.Created));
                             pdfPage.Annotations.Add(pdfAnnotation);
                         }
