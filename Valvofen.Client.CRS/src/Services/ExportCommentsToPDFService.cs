@@ -144,7 +144,7 @@ namespace Valvofen.Client.CRS.Services
                         var isRemark = "doc_remark".Equals(comment.Type.Name);
 
                         token.ThrowIfCancellationRequested();
-                        if ("RedPencil".Equals(annotationContainer.Kind)) // Графический комментарий
+                        if (AnnotationContainerXml.RED_PENCIL.Equals(annotationContainer.Kind)) // Графический комментарий
                         {
                             progress.Report(new ProgressReportArgs { Text = string.Format("Запись комментария {0}/{1}; Графический комментарий", i + 1, comments.Count) });
                             var drawingVisual = new DrawingVisual();
