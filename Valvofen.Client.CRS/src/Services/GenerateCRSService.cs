@@ -41,13 +41,13 @@ namespace Valvofen.Client.CRS.Services {
 
         public async Task GenerateCRSAsync(CancellationToken token, IProgress<ProgressReportArgs> progress) {
             progress.Report(new() {Text = "Получение данных шаблона"});
-            var template = await _excelTemplateManager.FindEndGetCopy("Generate CRS Template");
+            var template = await _excelTemplateManager.FindEndGetCopy(Constants.EXCEL_TEMPLATE_NAME);
             token.ThrowIfCancellationRequested();
 
             Stream stream = template.Stream;
             XLWorkbook? workbook = null;
             try {
-                int rowNumber = 7;
+                int rowNumber = Constants.EXCEL_TABLE_START_ROW;
                 if (template.Template.Attributes.TryGetValue("table_start_row", out var nStart)) {
                     var start = (long)nStart;
                     if (start < 1 || start > 1048576) {

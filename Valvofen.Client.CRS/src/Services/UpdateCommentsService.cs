@@ -89,7 +89,7 @@ namespace Valvofen.Client.CRS.Services
                 var lastColumnUsed = worksheet.LastColumnUsed().ColumnNumber() + 1;
                 var documentByPk = await GetProjectDocuments(objectLoader, importManager, progress);
                 var deleteLinks = _selectedCRS.Relations
-                    .Where(rw => "CRS_Document".Equals(rw.Name))
+                    .Where(rw => Constants.LINK_CRS_TO_DOCUMENT.Equals(rw.Name))
                     .ToDictionary(ks => ks.TargetId);
                 var noDeleteLinks = new HashSet<Guid>();
                 var attributeValueSetter = new AttributeValueSetterFromExcel(_repository, _attributeFormatParser,
@@ -240,13 +240,13 @@ namespace Valvofen.Client.CRS.Services
             {
                 Id = id,
                 TargetId = _selectedCRS.Id,
-                Name = "CRS_Document",
+                Name = Constants.LINK_CRS_TO_DOCUMENT,
                 Type = ObjectRelationType.Manual
             }, new Relation
             {
                 Id = id,
                 TargetId = documentId,
-                Name = "CRS_Document",
+                Name = Constants.LINK_CRS_TO_DOCUMENT,
                 Type = ObjectRelationType.Manual
             });
         }
@@ -311,9 +311,9 @@ namespace Valvofen.Client.CRS.Services
             IProgress<ProgressReportArgs> progress)
         {
             progress.Report(new ProgressReportArgs { Text = "Получение шаблона" });
-            var templateInfo = await _excelTemplateManager.FindAndGet("Generate CRS Template");
+            var templateInfo = await _excelTemplateManager.FindAndGet(Constants.EXCEL_TEMPLATE_NAME);
             token.ThrowIfCancellationRequested();
-            var tableStartRow = 7;
+            var tableStartRow = Constants.EXCEL_TABLE_START_ROW;
             if (templateInfo.Template.Attributes.TryGetValue("table_start_row", out var value))
             {
                 var startRowNumber = (long)value;
