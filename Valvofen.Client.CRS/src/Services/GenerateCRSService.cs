@@ -104,11 +104,11 @@ namespace Valvofen.Client.CRS.Services {
                 var objectIds = _selectedCRS.Relations.Where(w => w.Type == ObjectRelationType.Manual).Select(rs => rs.TargetId).ToHashSet();
                 var docLoader = new DataObjectLoader(_objectsRepository);
                 var documentTypeName = ModuleConfChecker.Conf.DocumentTypeName;
-                var docServices = await docLoader.Load(objectIds, filter: f => documentTypeName.Equals(f.Type.Name));
+                var documents = await docLoader.Load(objectIds, filter: f => documentTypeName.Equals(f.Type.Name));
 
                 var dataRows = new List<Dictionary<string, object>>();
                 var commentType = _objectsRepository.GetType("doc_issue");
-                foreach (var doc in docServices) {
+                foreach (var doc in documents) {
                     token.ThrowIfCancellationRequested();
                     progress.Report(new() { Text = "Получение значений атрибутов документа " + doc.DisplayName});
                     var currDocAttributesValues = await manager.CollectAttributeValues(doc, token);
@@ -177,7 +177,7 @@ namespace Valvofen.Client.CRS.Services {
 
                 token.ThrowIfCancellationRequested();
                 progress.Report(new() {Text = "Проверка наличия файла"});
-                var currDocument = (await docLoader.Load(_selectedCRS.Children, filter: f => {
+                var xlsxFileObject = (await docLoader.Load(_selectedCRS.Children, filter: f => {
                     var fileSnapshot = f.ActualFileSnapshot!;
                     var file = fileSnapshot.Files.FirstOrDefault();
                     return "File".Equals(f.Type.Name) && file != null && file.Name.EndsWith(".xlsx");
@@ -186,10 +186,10 @@ namespace Valvofen.Client.CRS.Services {
                 var date = DateTime.UtcNow;
                 stream.Seek(0, SeekOrigin.Begin);
                 token.ThrowIfCancellationRequested();
-                if (currDocument != null) {
+                if (xlsxFileObject != null) {
                     progress.Report(new() {Text = "Обновление существуещего файла"});
-                    var file = currDocument.ActualFileSnapshot!.Files.First();
-                    _objectModifier.Edit(currDocument)
+                    var file = xlsxFileObject.ActualFileSnapshot!.Files.First();
+                    _objectModifier.Edit(xlsxFileObject)
                         .CreateFileSnapshot(CREATE_FILE_SNAPSHOT_REASON)
                         .AddOrReplaceFile(file.Name, stream, file, date, date, date);
                 }

@@ -54,15 +54,15 @@ namespace Valvofen.Client.CRS.Services
         {
             progress.Report(new ProgressReportArgs { Text = "Получение и подготовка xlsx файла" });
             var objectLoader = new DataObjectLoader(_repository);
-            var afile = (await objectLoader.Load(_selectedCRS.Children, f =>
+            var xlsxFileObject = (await objectLoader.Load(_selectedCRS.Children, f =>
                    $"File".Equals(f.Type.Name) &&
                    (f.ActualFileSnapshot.Files.FirstOrDefault() is { } file) &&
                    Util.AvailableExcelExt.Contains(Path.GetExtension(file.Name)) //only Excel Extenstions
                )).First();
-            var XlsxFileAttr = afile.ActualFileSnapshot.Files.First();
-            var xlsxFilePath = Path.Combine(_tempFolder, XlsxFileAttr.Name);
+            var xlsxFile = xlsxFileObject.ActualFileSnapshot.Files.First();
+            var xlsxFilePath = Path.Combine(_tempFolder, xlsxFile.Name);
             Directory.CreateDirectory(_tempFolder);
-            using (var xlsxFileStream = _fileProvider.OpenRead(XlsxFileAttr))
+            using (var xlsxFileStream = _fileProvider.OpenRead(xlsxFile))
             using (var stream = File.Create(xlsxFilePath))
             {
                 token.ThrowIfCancellationRequested();
