@@ -226,8 +226,8 @@ namespace Valvofen.Client.CRS.Services
                 else
                 {
                     progress.Report(new ProgressReportArgs { Text = "Загрузка pdf файла с комментариями" });
-                    var cFileType = _repository.GetType("File");
-                    _modifier.Create(_selectedDocument, cFileType)
+                    var fileType = _repository.GetType("File");
+                    _modifier.Create(_selectedDocument, fileType)
                         .SetAttribute("$Title", pdfCrsFileName)
                         .AddFile(pdfCrsFileName, File.OpenRead(pdfFilePath), now, now, now);
                 }

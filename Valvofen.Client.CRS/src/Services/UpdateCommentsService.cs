@@ -289,12 +289,12 @@ namespace Valvofen.Client.CRS.Services
             annotation.AnnotationId = commentId;
             var annotationAttrName = "annotation" + annotation.Version.Ticks;
             var issueType = _repository.GetType("doc_issue");
-            var comBuilder = _modifier
+            var commentBuilder = _modifier
                 .Create(commentId, lastRemarkFolder, issueType)
                 .SetAttribute("annotation", XpsAnnotationSerializers.Serialize(annotation))
                 .SetAttribute(annotationAttrName, 1L);
             attributeValueSetter.AddPrefilledAttributes(docIssueValues, issueType);
-            attributeValueSetter.UpdateObjectAttributes(_modifier, comBuilder, docIssueValues, token);
+            attributeValueSetter.UpdateObjectAttributes(_modifier, commentBuilder, docIssueValues, token);
         }
 
         private async Task<IDictionary<object, IDataObject>> GetProjectDocuments(DataObjectLoader objectLoader,

@@ -16,9 +16,9 @@ namespace Valvofen.Client.CRS.ViewModels
             set
             {
                 _unOrSelectAll = value;
-                foreach (var user in States)
+                foreach (var state in States)
                 {
-                    user.IsChecked = _unOrSelectAll;
+                    state.IsChecked = _unOrSelectAll;
                 }
 
                 RaisePropertyChanged(nameof(UnOrSelectAll));
