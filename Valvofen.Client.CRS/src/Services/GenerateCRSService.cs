@@ -161,8 +161,7 @@ namespace Valvofen.Client.CRS.Services {
                         token.ThrowIfCancellationRequested();
                         progress.Report(new() {Text = $"Запись {writeCounter}/{dataRows.Count}; Макрос: {macroInfo.Macro}" });
                         if (!row.TryGetValue(macroInfo.Macro, out var value)) value = string.Empty;
-                        var xlVal = XLCellValue.FromObject(value);
-                        wsheet.Cell(rowNumber, c).SetValue(xlVal).Style = styles[c];
+                        wsheet.Cell(rowNumber, c).SetValue(XLCellValue.FromObject(value)).Style = styles[c];
                         ++c;
                     }
                     progress.Report(new() { Value = writeCounter });

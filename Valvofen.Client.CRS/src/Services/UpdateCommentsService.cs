@@ -55,7 +55,7 @@ namespace Valvofen.Client.CRS.Services
             progress.Report(new ProgressReportArgs { Text = "Получение и подготовка xlsx файла" });
             var objectLoader = new DataObjectLoader(_repository);
             var xlsxFileObject = (await objectLoader.Load(_selectedCRS.Children, f =>
-                   $"File".Equals(f.Type.Name) &&
+                   "File".Equals(f.Type.Name) &&
                    (f.ActualFileSnapshot.Files.FirstOrDefault() is { } file) &&
                    Util.AvailableExcelExt.Contains(Path.GetExtension(file.Name)) //only Excel Extenstions
                )).First();
@@ -218,7 +218,7 @@ namespace Valvofen.Client.CRS.Services
                 xlWorkbook.Save();
             }
 
-            if (isValidated == true)
+            if (isValidated)
             {
                 if (Directory.Exists(_tempFolder))
                 {
