@@ -50,7 +50,7 @@ namespace Valvofen.Client.CRS.Services {
                 int rowNumber = Constants.EXCEL_TABLE_START_ROW;
                 if (template.Template.Attributes.TryGetValue("table_start_row", out var nStart)) {
                     var start = (long)nStart;
-                    if (start < 1 || start > 1048576) {
+                    if (start < 1 || start > XLHelper.MaxRowNumber) {
                         throw new ExcelRowNumberException(template.Template.Type.Attributes.First(f => "table_start_row".Equals(f.Name)).Title);
                     }
                     rowNumber = (int)start;

@@ -317,7 +317,7 @@ namespace Valvofen.Client.CRS.Services
             if (templateInfo.Template.Attributes.TryGetValue("table_start_row", out var value))
             {
                 var startRowNumber = (long)value;
-                if (startRowNumber < 1 || startRowNumber > 1048576)
+                if (startRowNumber < 1 || startRowNumber > XLHelper.MaxRowNumber)
                 {
                     var title = templateInfo.Template.Type.Attributes.First(f =>
                         "table_start_row".Equals(f.Name)).Title;
