@@ -274,10 +274,10 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
 
                     await Task.Delay(1000);
                     // задержка операции выше, так как принтер подключен не сразу же
-                    await Task.Run((Action)(() =>
+                    await Task.Run(() =>
                     {
                         _pilotStorageCommandController.Execute(PilotStorageCommand.Publish, new[] { storePath });
-                    }));
+                    });
                     var timeout = 300000;
                     bool? isBusy;
                     do
