@@ -509,9 +509,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                 stringBuilder.Append(filePath.Remove(0, directoryName.Length).TrimStart(Path.DirectorySeparatorChar));
                 token.ThrowIfCancellationRequested();
             }
-            var result = stringBuilder.ToString();
-
-            return result;
+            return stringBuilder.ToString();
         }
 
         internal static object Get(IDictionary<string, object> ob, ExcelColumnSettingsModel setting)

@@ -237,8 +237,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                     // Перезагрузка завершившего объекта.
                     if (endObject != null && endChildren != null)
                     {
-                        var lda = await objectLoader.Load(endObject.Id);
-                        endObject = lda.First();
+                        endObject = (await objectLoader.Load(endObject.Id)).First();
                         var k = excelImportManager.GetPrimaryKeyValue(endObject);
                         endChildren[k] = endObject;
                     }
