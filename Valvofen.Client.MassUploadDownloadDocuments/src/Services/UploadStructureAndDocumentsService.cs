@@ -163,15 +163,15 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                         {
                             throw new MissingPrimaryKeyValueException();
                         }
-                        IDataObject dObject;
-                        if (primaryKey != null && children.TryGetValue(primaryKey, out dObject))
+                        IDataObject dataObject;
+                        if (primaryKey != null && children.TryGetValue(primaryKey, out dataObject))
                         {   // Обновление найденного объекта.
                             // Если объект уже обновлялся в текущем процессе загрузки Excel.
-                            if (updatedObjects.Add(dObject.Id))
+                            if (updatedObjects.Add(dataObject.Id))
                             {
                                 attributeValueSetter.UpdateObjectAttributes(
                                     ObjectModifier,
-                                    ObjectModifier.Edit(dObject),
+                                    ObjectModifier.Edit(dataObject),
                                     values,
                                     token);
                                 token.ThrowIfCancellationRequested();
@@ -181,7 +181,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                                     )
                                 {
                                     var filesInfo = GetFilesInformation(excelImportManager, row);
-                                    await UpdateDocumentFiles(objectLoader, dObject, filesInfo, token);
+                                    await UpdateDocumentFiles(objectLoader, dataObject, filesInfo, token);
                                 }
                                 isUpdate = true;
                             }
@@ -189,7 +189,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                             {   // Попытка создать документ (настоящее содержимое), который уже был обновлен в текущем процессе (еще в прошлых строках).
                                 isDocRepeatUpdate = true;
                             }
-                            parent = dObject;
+                            parent = dataObject;
                         }
                         else
                         {   // Иначе, создание объекта.
@@ -238,8 +238,8 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                     if (endObject != null && endChildren != null)
                     {
                         endObject = (await objectLoader.Load(endObject.Id)).First();
-                        var k = excelImportManager.GetPrimaryKeyValue(endObject);
-                        endChildren[k] = endObject;
+                        var primaryKey = excelImportManager.GetPrimaryKeyValue(endObject);
+                        endChildren[primaryKey] = endObject;
                     }
                     if (isDocRepeatUpdate)
                     {
@@ -334,17 +334,17 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                 .Where(t => !t.IsDeleted)
                 .ToDictionary(tks => tks.Name);
             // Корневой тип объекта, в который будем ставить макросы - это тип выбранного проекта.
-            var type_ = SelectedProject.Type;
-            foreach (var id in sequenceType)
+            var parentType = SelectedProject.Type;
+            foreach (var typeName in sequenceType)
             {
                 token.ThrowIfCancellationRequested();
-                var childType = types[id];
-                if (!type_.Children.Contains(childType.Id))
+                var childType = types[typeName];
+                if (!parentType.Children.Contains(childType.Id))
                 {   // Если проверяемый тип не является потомком предыдущего типа, значит путь в иерархии прервался на проверяемом типе.
                     // _(Тип: "{1}" не может находиться внутри типа: "{0}"))
-                    throw new InvalidTypeForLevelException(type_.Title, childType.Title);
+                    throw new InvalidTypeForLevelException(parentType.Title, childType.Title);
                 }
-                type_ = childType;
+                parentType = childType;
             }
             return sequenceType;
         }
