@@ -72,45 +72,45 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
 
             using var wb = new XLWorkbook();
             var sheet = wb.Worksheets.Add();
-            int shiftFromExcelTop = 1;
-            int columnRowCounter = 1;
+            int columnNumber = 1;
+            int rowNumber = 1;
 
             progress.Report(new ProgressReportArgs { Text = "Заполнение шапки" });
             foreach (var item in _filterModel.Columns)
             {
-                SetHeaderCellValue(sheet.Cell(columnRowCounter, shiftFromExcelTop), item.AttributeDisplay);
-                SetCellValue(sheet.Cell(columnRowCounter + 1, shiftFromExcelTop), MacroManager.BuildMacro(item.Type, item.Attribute));
-                shiftFromExcelTop++;
+                SetHeaderCellValue(sheet.Cell(rowNumber, columnNumber), item.AttributeDisplay);
+                SetCellValue(sheet.Cell(rowNumber + 1, columnNumber), MacroManager.BuildMacro(item.Type, item.Attribute));
+                columnNumber++;
 
                 token.ThrowIfCancellationRequested();
             }
 
             if (_filterModel.ReservedParentIdAttribute)
             {
-                SetCellValue(sheet.Cell(columnRowCounter + 1, shiftFromExcelTop++), MacroManager.BuildMacro(_documentTypeName, "parent_id"));
+                SetCellValue(sheet.Cell(rowNumber + 1, columnNumber++), MacroManager.BuildMacro(_documentTypeName, "parent_id"));
             }
 
             if (_filterModel.IsFilesFromFilesTab)
             {
-                SetHeaderCellValue(sheet.Cell(columnRowCounter, shiftFromExcelTop), Properties.Resources.MassDocumentDownload_ExcelColumn_FilesTab);
-                SetCellValue(sheet.Cell(columnRowCounter + 1, shiftFromExcelTop), Constants.MacroFiles);
-                shiftFromExcelTop++;
+                SetHeaderCellValue(sheet.Cell(rowNumber, columnNumber), Properties.Resources.MassDocumentDownload_ExcelColumn_FilesTab);
+                SetCellValue(sheet.Cell(rowNumber + 1, columnNumber), Constants.MacroFiles);
+                columnNumber++;
 
                 token.ThrowIfCancellationRequested();
             }
 
             if (_filterModel.IsSourceFile)
             {
-                SetHeaderCellValue(sheet.Cell(columnRowCounter, shiftFromExcelTop), Properties.Resources.MassDocumentDownload_ExcelColumn_SourceFiles);
-                SetCellValue(sheet.Cell(columnRowCounter + 1, shiftFromExcelTop), Constants.MacroSourceFile);
-                shiftFromExcelTop++;
+                SetHeaderCellValue(sheet.Cell(rowNumber, columnNumber), Properties.Resources.MassDocumentDownload_ExcelColumn_SourceFiles);
+                SetCellValue(sheet.Cell(rowNumber + 1, columnNumber), Constants.MacroSourceFile);
+                columnNumber++;
 
                 token.ThrowIfCancellationRequested();
             }
 
             if (_filterModel.IsFilesFromLinksTab)
             {
-                SetHeaderCellValue(sheet.Cell(columnRowCounter, shiftFromExcelTop), Properties.Resources.MassDocumentDownload_ExcelColumn_LinksTab);
+                SetHeaderCellValue(sheet.Cell(rowNumber, columnNumber), Properties.Resources.MassDocumentDownload_ExcelColumn_LinksTab);
                 token.ThrowIfCancellationRequested();
             }
 
@@ -123,47 +123,47 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
             };
             progress.Report(currentProgress);
 
-            columnRowCounter++;
+            rowNumber++;
             foreach (var attributes in sortList)
             {
-                var statusText = $"Запись {columnRowCounter++ - 1}/{listToWriteInExcel.Count}";
+                var statusText = $"Запись {rowNumber++ - 1}/{listToWriteInExcel.Count}";
                 progress.Report(new ProgressReportArgs { Text = statusText });
                 token.ThrowIfCancellationRequested();
 
-                shiftFromExcelTop = 1;
+                columnNumber = 1;
                 foreach (var column in _filterModel.Columns)
                 {
                     attributes.TryGetValue(column.AttributeName, out var value);
-                    SetCellValue(sheet.Cell(columnRowCounter, shiftFromExcelTop++), value);
+                    SetCellValue(sheet.Cell(rowNumber, columnNumber++), value);
 
                     token.ThrowIfCancellationRequested();
                 }
 
                 if (_filterModel.ReservedParentIdAttribute)
                 {
-                    SetCellValue(sheet.Cell(columnRowCounter, shiftFromExcelTop++), attributes[RESERVED_PARENT_ID_ATTRIBUTE]);
+                    SetCellValue(sheet.Cell(rowNumber, columnNumber++), attributes[RESERVED_PARENT_ID_ATTRIBUTE]);
                 }
 
                 var metadata = (FilesMetadata)attributes[FILES_METADATA];
                 if (_filterModel.IsFilesFromFilesTab)
                 {
-                    SetCellValue(sheet.Cell(columnRowCounter, shiftFromExcelTop++), WriteFiles(metadata.FilesTab, columnRowCounter, Properties.Resources.MassDocumentDownload_ExcelColumn_FilesTab, statusText, token, progress));
+                    SetCellValue(sheet.Cell(rowNumber, columnNumber++), WriteFiles(metadata.FilesTab, rowNumber, Properties.Resources.MassDocumentDownload_ExcelColumn_FilesTab, statusText, token, progress));
                     token.ThrowIfCancellationRequested();
                 }
 
                 if (_filterModel.IsSourceFile)
                 {
-                    SetCellValue(sheet.Cell(columnRowCounter, shiftFromExcelTop++), WriteFiles(metadata.SourceFiles, columnRowCounter, Properties.Resources.MassDocumentDownload_ExcelColumn_SourceFiles, statusText, token, progress));
+                    SetCellValue(sheet.Cell(rowNumber, columnNumber++), WriteFiles(metadata.SourceFiles, rowNumber, Properties.Resources.MassDocumentDownload_ExcelColumn_SourceFiles, statusText, token, progress));
                     token.ThrowIfCancellationRequested();
                 }
 
                 if (_filterModel.IsFilesFromLinksTab)
                 {
-                    SetCellValue(sheet.Cell(columnRowCounter, shiftFromExcelTop), WriteFiles(metadata.LinksTab, columnRowCounter, Properties.Resources.MassDocumentDownload_ExcelColumn_LinksTab, statusText, token, progress));
+                    SetCellValue(sheet.Cell(rowNumber, columnNumber), WriteFiles(metadata.LinksTab, rowNumber, Properties.Resources.MassDocumentDownload_ExcelColumn_LinksTab, statusText, token, progress));
                     token.ThrowIfCancellationRequested();
                 }
 
-                progress.Report(new ProgressReportArgs { Value = columnRowCounter - 1 });
+                progress.Report(new ProgressReportArgs { Value = rowNumber - 1 });
             }
 
             progress.Report(new ProgressReportArgs { IsIndeterminate = true, Text = $"Сохранение Excel..." });
@@ -512,9 +512,9 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
             return stringBuilder.ToString();
         }
 
-        internal static object Get(IDictionary<string, object> ob, ExcelColumnSettingsModel setting)
+        internal static object Get(IDictionary<string, object> values, ExcelColumnSettingsModel setting)
         {
-            if (!ob.TryGetValue(setting.AttributeName, out var result))
+            if (!values.TryGetValue(setting.AttributeName, out var result))
             {
                 return null;
             }
