@@ -6,8 +6,8 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Exceptions
 {
     public class MissingMacroValueException : ValvofenException
     {
-        public MissingMacroValueException(string type, string rAttribute)
-            : base(string.Format(Resources.Exception_MissingMacroValue, MacroManager.BuildMacro(type, rAttribute)))
+        public MissingMacroValueException(string type, string attribute)
+            : base(string.Format(Resources.Exception_MissingMacroValue, MacroManager.BuildMacro(type, attribute)))
         {
         }
     }

@@ -384,11 +384,11 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
             }
         }
 
-        private void UpdateFileObject(IDataObject fileDoObject, FileInfo fileInfo)
+        private void UpdateFileObject(IDataObject fileDataObject, FileInfo fileInfo)
         {
-            var file = fileDoObject.ActualFileSnapshot.Files.First();
+            var file = fileDataObject.ActualFileSnapshot.Files.First();
 
-            var edit = ObjectModifier.Edit(fileDoObject);
+            var edit = ObjectModifier.Edit(fileDataObject);
 
             edit.CreateFileSnapshot(CREATE_FILE_SNAPSHOT_REASON)
                 .AddOrReplaceFile(
@@ -418,7 +418,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                  .DataObject;
         }
 
-        private void CreateNewSourceFileRelation(Guid documentDo, Guid sourceFileDo)
+        private void CreateNewSourceFileRelation(Guid documentId, Guid sourceFileId)
         {
             var guid = Guid.NewGuid();
 
@@ -427,13 +427,13 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                 {
                     Id = guid,
                     Type = ObjectRelationType.SourceFiles,
-                    TargetId = documentDo,
+                    TargetId = documentId,
                 },
                 new Relation
                 {
                     Id = guid,
                     Type = ObjectRelationType.SourceFiles,
-                    TargetId = sourceFileDo,
+                    TargetId = sourceFileId,
                 });
         }
 
