@@ -15,7 +15,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Utils = Valvofen.Client.Base.Utils.ProjectUtil;
 using DataObjectLoader = Valvofen.Client.Base.Loaders.DataObjectLoader;
 using System.Printing;
 
@@ -307,7 +306,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
             CancellationToken token,
             IProgress<ProgressReportArgs> progress)
         {
-            var allDocuments = await Utils.GetProjectDocuments(
+            var allDocuments = await ProjectUtil.GetProjectDocuments(
                 objectLoader,
                 ObjectsRepository,
                 _searchService,
