@@ -97,8 +97,8 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Views
                 return;
             }
 
-            var dg = (DataGrid)sender;
-            var cell = VisualTreeHelper.HitTest(dg, e.GetPosition(dg))
+            var grid = (DataGrid)sender;
+            var cell = VisualTreeHelper.HitTest(grid, e.GetPosition(grid))
                                        .VisualHit.GetParentOfType<DataGridCell>();
 
             if (cell != null && Properties.Resources.FilterWindow_Column_AttributeName.Equals(cell.Column.Header))
