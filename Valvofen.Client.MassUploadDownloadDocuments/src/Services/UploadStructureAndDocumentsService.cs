@@ -329,7 +329,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                     }
                 }
             }
-            // Cловарь типов объектов, не помеченных как удаленные.
+            // Словарь типов объектов, не помеченных как удаленные.
             var types = ObjectsRepository.GetTypes()
                 .Where(t => !t.IsDeleted)
                 .ToDictionary(tks => tks.Name);

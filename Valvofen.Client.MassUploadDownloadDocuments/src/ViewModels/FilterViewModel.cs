@@ -39,7 +39,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.ViewModels
 
         private bool _isNotRunning = true;
         #endregion
-        #region Оболочка морели для работы binding.
+        #region Оболочка модели для работы binding.
 
         private bool _progressIsIndeterminate;
         private double _progressMinimum;
@@ -47,7 +47,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.ViewModels
         private double _progressValue;
         private string _progressText;
         #endregion
-        #region Оболочка морели для работы binding.
+        #region Оболочка модели для работы binding.
         private bool _isShowTemplatesSlideIn;
         #endregion
         public CancellationTokenSource CancellationTokenSource { get; private set; }
@@ -172,7 +172,7 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.ViewModels
         }
         #endregion
 
-        #region Оболочка морели для работы binding.
+        #region Оболочка модели для работы binding.
         public bool IsShowTemplatesSlideIn
         {
             get => _isShowTemplatesSlideIn;
