@@ -201,8 +201,8 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
                 return;
             }
 
-            var lowList = await objectLoader.Load(current.Children, f => !TypeInfo.IgnoreTypes.Contains(f.Type.Name));
-            foreach (var child in lowList)
+            var children = await objectLoader.Load(current.Children, f => !TypeInfo.IgnoreTypes.Contains(f.Type.Name));
+            foreach (var child in children)
             {
                 token.ThrowIfCancellationRequested();
                 if (ExecuteAllFilters(child, token))
@@ -215,12 +215,12 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
         private IReadOnlyDictionary<string, ICollection<ExcelColumnSettingsModel>> SelectedAttributesByType(CancellationToken token)
         {
             var result = new Dictionary<string, ICollection<ExcelColumnSettingsModel>>();
-            var hashset = new HashSet<string>();
+            var attributeNames = new HashSet<string>();
             foreach (var item in _filterModel.Columns)
             {
                 token.ThrowIfCancellationRequested();
 
-                if (hashset.Add(item.AttributeName))
+                if (attributeNames.Add(item.AttributeName))
                 {
                     if (!result.TryGetValue(item.Type.Name, out var list))
                     {
@@ -236,16 +236,16 @@ namespace Valvofen.Client.MassUploadDownloadDocuments.Services
 
         private bool ExecuteAllFilters(IDataObject dataObject, CancellationToken token)
         {
-            if (!_filterModel.AttributesByType.TryGetValue(dataObject.Type.Name, out var valueSearchs))
+            if (!_filterModel.AttributesByType.TryGetValue(dataObject.Type.Name, out var attributeModels))
             {
                 return true;
             }
 
-            foreach (var valueSearch in valueSearchs)
+            foreach (var attributeModel in attributeModels)
             {
                 token.ThrowIfCancellationRequested();
 
-                if (!valueSearch.BeFiltered(dataObject))
+                if (!attributeModel.BeFiltered(dataObject))
                 {
                     return false;
                 }
