@@ -76,7 +76,7 @@ namespace Valvofen.Client.Base.Managers
         /// </summary>
         /// <param name="templateName"></param>
         /// <returns></returns>
-        public async Task<Info> FindEndGetCopy(string templateName)
+        public async Task<Info> FindAndGetCopy(string templateName)
         {
             var result = await FindAndGet(templateName);
             using var stream = result.Stream;

@@ -41,7 +41,7 @@ namespace Valvofen.Client.CRS.Services {
 
         public async Task GenerateCRSAsync(CancellationToken token, IProgress<ProgressReportArgs> progress) {
             progress.Report(new() {Text = "Получение данных шаблона"});
-            var template = await _excelTemplateManager.FindEndGetCopy(Constants.EXCEL_TEMPLATE_NAME);
+            var template = await _excelTemplateManager.FindAndGetCopy(Constants.EXCEL_TEMPLATE_NAME);
             token.ThrowIfCancellationRequested();
 
             Stream stream = template.Stream;

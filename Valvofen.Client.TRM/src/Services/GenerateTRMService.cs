@@ -218,7 +218,7 @@ namespace Valvofen.Client.TRM.Services
 
                 // Получение шаблона excel для TRM
                 progress.Report(new ProgressReportArgs { Text = "Получение данных шаблона" });
-                var excelTemplate = await _excelTemplateManager.FindEndGetCopy(EXCEL_TEMPLATE_NAME);
+                var excelTemplate = await _excelTemplateManager.FindAndGetCopy(EXCEL_TEMPLATE_NAME);
                 int tableStartRow = EXCEL_TABLE_START_ROW;
                 if (excelTemplate.Template.Attributes.TryGetValue("table_start_row", out var tableStartRowObj))
                 {
