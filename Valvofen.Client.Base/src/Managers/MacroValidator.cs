@@ -67,8 +67,8 @@ namespace Valvofen.Client.Base.Managers
                         else throw new InvalidNumberOfPartsException(macro, index + 1);
                     }
 
-                    var attribute = RegisterTypeAttributes(type);
-                    if (!attribute.TryGetValue(nextPart.PartName, out var attr))
+                    var attributeByName = RegisterTypeAttributes(type);
+                    if (!attributeByName.TryGetValue(nextPart.PartName, out var attr))
                         throw new TypeHasNoAttributeException(macro, index + 1, type.Title);
 
                     if (attr.Type == AttributeType.ElementBook)
@@ -78,8 +78,8 @@ namespace Valvofen.Client.Base.Managers
 
                         index++;
 
-                        var isLastPart = (index < partsCount);
-                        nextPart = isLastPart ? sequenceOfParts[index] : null;
+                        var hasNextPart = (index < partsCount);
+                        nextPart = hasNextPart ? sequenceOfParts[index] : null;
 
                         if (nextPart is null)
                             throw new NoElementBookAttributeException(macro, index + 1);
@@ -134,8 +134,8 @@ namespace Valvofen.Client.Base.Managers
                     if (string.IsNullOrEmpty(_objectsRepository.GetType(nextPart.PartName)?.Name))
                         throw new TypeNotFoundException(macro, index + 2);
 
-                    var isLastPart = (index + 2 < partsCount);
-                    nextPart = isLastPart ? sequenceOfParts[index+2] : null;
+                    var hasNextPart = (index + 2 < partsCount);
+                    nextPart = hasNextPart ? sequenceOfParts[index+2] : null;
                     if (nextPart is null)
                         throw new NoAttributeOrKeywordException(macro, index + 3);
 
@@ -149,13 +149,13 @@ namespace Valvofen.Client.Base.Managers
 
         private IReadOnlyDictionary<string, IAttribute> RegisterTypeAttributes(IType type)
         {
-            if (_registeredAttributes.TryGetValue(type.Name, out var propertyByAttribute))
-                return propertyByAttribute;
+            if (_registeredAttributes.TryGetValue(type.Name, out var attributeByName))
+                return attributeByName;
 
-            propertyByAttribute = type.Attributes.ToDictionary(ks => ks.Name);
-            _registeredAttributes.Add(type.Name, propertyByAttribute);
+            attributeByName = type.Attributes.ToDictionary(ks => ks.Name);
+            _registeredAttributes.Add(type.Name, attributeByName);
 
-            return propertyByAttribute;
+            return attributeByName;
         }
     }
 }
