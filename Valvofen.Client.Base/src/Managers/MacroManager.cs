@@ -169,9 +169,9 @@ namespace Valvofen.Client.Base.Managers
 
         private readonly MacroValidator _validator;
         private readonly List<MacroInfo> _macrosInOrder;
-        private readonly Dictionary<string, MacroPart> _attributesByType;
+        private readonly Dictionary<string, MacroPart> _firstPartsByType;
         public IReadOnlyList<MacroInfo> MacrosInOrder => _macrosInOrder;
-        public IEnumerable<IMacroPart> FirstPartsOfMacros => _attributesByType.Values;
+        public IEnumerable<IMacroPart> FirstPartsOfMacros => _firstPartsByType.Values;
         public bool MacroValidation { get; set; }
 
         public MacroManager(IObjectsRepository objectsRepository, ref IDictionary<string, IReadOnlyDictionary<string, IAttribute>> registeredAttributes)
@@ -179,7 +179,7 @@ namespace Valvofen.Client.Base.Managers
             MacroValidation = true;
             _validator = new MacroValidator(objectsRepository, ref registeredAttributes);
             _macrosInOrder = new List<MacroInfo>();
-            _attributesByType = new Dictionary<string, MacroPart>();
+            _firstPartsByType = new Dictionary<string, MacroPart>();
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace Valvofen.Client.Base.Managers
         public void Clear()
         {
             _macrosInOrder.Clear();
-            _attributesByType.Clear();
+            _firstPartsByType.Clear();
         }
 
         public bool Contains(string macro)
@@ -222,7 +222,7 @@ namespace Valvofen.Client.Base.Managers
 
         public IReadOnlyDictionary<string, IMacroPart> GetPartsByContext(string type)
         {
-            if (!_attributesByType.TryGetValue(type, out var macroPart))
+            if (!_firstPartsByType.TryGetValue(type, out var macroPart))
                 return new Dictionary<string, IMacroPart>();
 
             return macroPart.MacroPartByPartName;
@@ -262,10 +262,10 @@ namespace Valvofen.Client.Base.Managers
                 for (var index = 0; index < parts.Length; index++)
                 {
                     var part = parts[index];
-                    if (index == 0 && !_attributesByType.TryGetValue(part, out currentMacroPart))
+                    if (index == 0 && !_firstPartsByType.TryGetValue(part, out currentMacroPart))
                     {
                         currentMacroPart = new MacroPart(part, address, PartTypes.Root);
-                        _attributesByType.Add(part, currentMacroPart);
+                        _firstPartsByType.Add(part, currentMacroPart);
                     }
                     else if (index>0)
                     {
