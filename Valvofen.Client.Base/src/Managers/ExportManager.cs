@@ -242,9 +242,9 @@ namespace Valvofen.Client.Base.Managers
                     _userStateManager = new UserStateManager(_repository);
                 }
 
-                if (_userStateManager.TryGetValueById((Guid)attributeValue, out var us))
+                if (_userStateManager.TryGetValueById((Guid)attributeValue, out var userState))
                 {
-                    return new UserStateInfo(us);
+                    return new UserStateInfo(userState);
                 }
                 else
                 {
@@ -261,11 +261,11 @@ namespace Valvofen.Client.Base.Managers
                     {
                         value.Append(VALUE_SEPARATOR);
                     }
-                    var percistent = _repository.GetOrganisationUnit(id);
-                    var person = _repository.GetPerson(percistent.Person());
+                    var orgUnit = _repository.GetOrganisationUnit(id);
+                    var person = _repository.GetPerson(orgUnit.Person());
 
                     value.Append(person.DisplayName).Append(" (")
-                        .Append(percistent.Title).Append(')');
+                        .Append(orgUnit.Title).Append(')');
                 }
                 return value.ToString();
             }
