@@ -45,13 +45,13 @@ namespace Valvofen.Client.Base.Managers
             var templateObj = await dataObjectLoader.Load(new[] { templateId });
             var templateDocument = templateObj.First();
 
-            var fileObjectLoader = await dataObjectLoader.Load(templateDocument.Children, f =>
+            var fileObjects = await dataObjectLoader.Load(templateDocument.Children, f =>
             {
                 var firstFile = f.ActualFileSnapshot.Files.FirstOrDefault();
                 return "File".Equals(f.Type.Name) && firstFile != null && Util.AvailableExcelExt.Contains(Path.GetExtension(firstFile.Name));
             });
 
-            var fileObject = fileObjectLoader.FirstOrDefault();
+            var fileObject = fileObjects.FirstOrDefault();
 
             if (fileObject == null)
                 throw new ExcelTemplateFileNotFoundException(templateName);
