@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Ascon.Pilot.SDK;
+using Valvofen.Client.Base.Constants;
 using Valvofen.Client.Base.Exceptions;
 using Valvofen.Client.Base.Loaders;
 using Valvofen.Client.Base.Utils;
@@ -24,10 +25,10 @@ namespace Valvofen.Client.Base.Managers
 
         public async Task<Guid> Find(string templateName)
         {
-            var templateType = _repository.GetType("valvofen_excel_template");
+            var templateType = _repository.GetType(TypeNames.VALVOFEN_EXCEL_TEMPLATE);
             var query = _search.GetObjectQueryBuilder()
                 .Must(ObjectFields.TypeId.Be(templateType.Id))
-                .Must(AttributeFields.String("name").Be(templateName));
+                .Must(AttributeFields.String(AttributeNames.NAME).Be(templateName));
 
             var loader = new SearchResultLoader(_search);
             var result = (await loader.Search(query, SearchResultKind.Remote)).FirstOrDefault();
