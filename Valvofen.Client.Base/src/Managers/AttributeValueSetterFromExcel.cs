@@ -59,8 +59,7 @@ namespace Valvofen.Client.Base.Managers
                     var currentStateId = (Guid)value.Value.Value;
                     if (!previousStateId.Equals(currentStateId) && !_transitionManager.GetAvailableTransitions(attribute, objectBuilder.DataObject.Attributes, _currentPerson).Any(a =>
                     {
-                        var stateId = a.StateTo;
-                        return stateId.Equals(currentStateId);
+                        return a.StateTo.Equals(currentStateId);
                     }))
                         throw new Exception(string.Format(Resources.Exception_ImpossibleStateTransition, attribute.Name));
                 }

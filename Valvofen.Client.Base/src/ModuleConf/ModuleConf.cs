@@ -35,14 +35,13 @@ namespace Valvofen.Client.Base.ModuleConf
         /// </summary>
         public static IModuleConf GetDefault()
         {
-            var result = new ModuleConf()
+            return new ModuleConf()
             {
                 MDRTableDocumentTypes = new List<string> 
                 { 
                     new ModuleConf().DocumentTypeName 
                 }
             };
-            return result;
         }
 
     }
