@@ -325,7 +325,7 @@ namespace Valvofen.Client.Base.Managers
                             {
                                 case "id":
                                 case "parent_id":
-                                    val = Guid.Parse((string)val);
+                                    val = Guid.Parse(valStr);
                                     break;
                             }
                         }
