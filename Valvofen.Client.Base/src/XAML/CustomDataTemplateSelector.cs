@@ -13,9 +13,9 @@ namespace Valvofen.Client.Base.XAML
 
 		public override DataTemplate SelectTemplate(object item, DependencyObject container)
 		{
-			foreach (var temp in Templates)
+			foreach (var template in Templates)
 			{
-				if (temp.DataType == item?.GetType()) return temp;
+				if (template.DataType == item?.GetType()) return template;
 			}
 			return Templates.FirstOrDefault();
 		}
