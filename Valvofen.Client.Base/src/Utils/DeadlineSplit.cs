@@ -27,12 +27,12 @@ namespace Valvofen.Client.Base.Utils
 				return null;
 			}
 
-			if (!TimeSpan.TryParse(split[0], out var departureSplit))
+			if (!TimeSpan.TryParse(split[0], out var deadlineSplit))
 			{
 				return null;
 			}
 
-			return TimeSpan.TryParse(split[1], out var timeZoneSplit) ? new DeadlineSplit(departureSplit, timeZoneSplit) : null;
+			return TimeSpan.TryParse(split[1], out var timeZoneSplit) ? new DeadlineSplit(deadlineSplit, timeZoneSplit) : null;
 		}
 
 		/// <summary>
@@ -43,10 +43,10 @@ namespace Valvofen.Client.Base.Utils
 		public DateTime GetNewDeadlineFrom(DateTime utcNow)
 		{
 			utcNow = utcNow.ToUniversalTime();
-			var dateTimeOffset = utcNow.Date;
-			var localDateTimeOffset = utcNow.Add(TimeZoneSplit);
-			var daysBetween = localDateTimeOffset.Date - utcNow.Date;
-			return dateTimeOffset.Add(Split).AddDays(daysBetween.Days);
+			var utcDate = utcNow.Date;
+			var localNow = utcNow.Add(TimeZoneSplit);
+			var daysBetween = localNow.Date - utcNow.Date;
+			return utcDate.Add(Split).AddDays(daysBetween.Days);
 		}
 
 		public override string ToString()
