@@ -22,16 +22,16 @@ namespace Valvofen.Client.Base.Models.Xml
 
         public IReadOnlyList<String> GetAttributesFromStringFormat()
         {
-            var val = StringFormat.Split('{');
+            var parts = StringFormat.Split('{');
             var attrs = new List<String>();
 
-            foreach (var item in val)
+            foreach (var part in parts)
             {
-                var indx = item.IndexOf('}');
+                var endIndex = part.IndexOf('}');
 
-                if (indx != -1)
+                if (endIndex != -1)
                 {
-                    attrs.Add(item.Substring(0, indx));
+                    attrs.Add(part.Substring(0, endIndex));
                 }
             }
 
