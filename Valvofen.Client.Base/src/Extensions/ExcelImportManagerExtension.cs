@@ -11,17 +11,17 @@ namespace Valvofen.Client.Base.Extensions
         public static Dictionary<object, IDataObject> CreateDocumentDictionary(this ExcelImportManager importManager, IEnumerable<IDataObject> documents, CancellationToken token = default)
         {
             var documentDictionary = new Dictionary<object, IDataObject>();
-            foreach (var obj in documents)
+            foreach (var document in documents)
             {
                 token.ThrowIfCancellationRequested();
 
-                var primaryKey = importManager.GetPrimaryKeyValue(obj);
-                if (documentDictionary.TryGetValue(primaryKey, out var otherObj))
+                var primaryKey = importManager.GetPrimaryKeyValue(document);
+                if (documentDictionary.TryGetValue(primaryKey, out var otherDocument))
                 {
-                    throw new DocumentPrimaryKeyMatchException(otherObj, obj);
+                    throw new DocumentPrimaryKeyMatchException(otherDocument, document);
                 }
 
-                documentDictionary[primaryKey] = obj;
+                documentDictionary[primaryKey] = document;
             }
 
             return documentDictionary;
