@@ -223,7 +223,7 @@ namespace Valvofen.Client.TRM.Services
                 if (excelTemplate.Template.Attributes.TryGetValue("table_start_row", out var tableStartRowObj))
                 {
                     long val = (long)tableStartRowObj;
-                    if (val < 1 || val > 1048576)
+                    if (val < 1 || val > XLHelper.MaxRowNumber)
                     {
                         throw new ExcelRowNumberException(excelTemplate
                             .Template.Type.Attributes

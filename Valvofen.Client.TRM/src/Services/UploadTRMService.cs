@@ -346,7 +346,7 @@ namespace Valvofen.Client.TRM.Services
             if (templateFileInfo.Template.Attributes.TryGetValue("table_start_row", out var value))
             {
                 var tableStartRowL = (long)value;
-                if (tableStartRowL < 1 || tableStartRowL > 1048576)
+                if (tableStartRowL < 1 || tableStartRowL > XLHelper.MaxRowNumber)
                 {
                     throw new ExcelRowNumberException(templateFileInfo.Template.Type.Attributes.First(f => "table_start_row".Equals(f.Name)).Title);
                 }
